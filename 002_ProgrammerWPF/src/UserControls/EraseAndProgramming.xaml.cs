@@ -1,0 +1,139 @@
+using CubeProgrammer.Core;
+using ProgrammerWPF.ViewModels;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ProgrammerWPF.UserControls
+{
+    /// <summary>
+    /// EraseAndProgramming.xaml 的交互逻辑
+    /// </summary>
+    public partial class EraseAndProgramming : UserControl
+    {
+        public EraseAndProgramming()
+        {
+            InitializeComponent();
+        }
+
+        CubeProgrammerViewModel? ViewMode => DataContext as CubeProgrammerViewModel;
+
+        /// <summary>
+        /// When no option is checked, Sector erase is re-checked and returned so the UI and the
+        /// chosen mode agree.
+        /// </summary>
+        private EraseMode GetEraseMode()
+        {
+            if (ChipEraseRbt.IsChecked == true)
+            {
+                return EraseMode.EraseChip;
+            }
+            else if (SectorEraseRbt.IsChecked == true)
+            {
+                return EraseMode.EraseSectors;
+            }
+            else if (PageEraseRbt.IsChecked == true)
+            {
+                return EraseMode.EraseAuto;
+            }
+            else if (NotEraseRbt.IsChecked == true)
+            {
+                return EraseMode.None;
+            }
+            else
+            {
+                SectorEraseRbt.IsChecked = true;
+                return EraseMode.EraseSectors;
+            }
+        }
+        private ProgramMode GetProgramMode()
+        {
+            if (ProgramCbt.IsChecked == true)
+            {
+                return ProgramMode.Program;
+            }
+            else
+            {
+                return ProgramMode.None;
+            }
+        }
+        private VerifyMode GetVerifyMode()
+        {
+            if (VerifyCbt.IsChecked == true)
+            {
+                return VerifyMode.VerifyWhileProgram;
+            }
+            else
+            {
+                return VerifyMode.Nothingded;
+            }
+        }
+
+
+
+
+        private void Browse_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog()
+            {
+                Filter = "Data files|*.hex;*.bin|Intel Hex files|*.hex|Binary files|*.bin"
+            };
+            if (dialog.ShowDialog() == true)
+            {
+                FilePathTextBox.Text = dialog.FileName;
+            }
+        }
+
+        private void FilePathTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // The start address is editable only for files the raw loader accepts; for other
+            // formats it is ignored and 0 is passed.
+            if (DataManager.Raw.IsFileSupported(FilePathTextBox.Text))
+            {
+                StartAddrTb.IsEnabled = true;
+            }
+            else
+            {
+                StartAddrTb.IsEnabled = false;
+            }
+        }
+
+        private async void Download_Click(object sender, RoutedEventArgs e)
+        {
+            EraseMode eraseMode = GetEraseMode();
+            ProgramMode programMode = GetProgramMode();
+            VerifyMode verifyMode = GetVerifyMode();
+            uint startAddr = 0;
+            if (StartAddrTb.IsEnabled)
+            {
+                try
+                {
+                    // Parsed as base 16, so both "0x08000000" and "08000000" give 134217728.
+                    startAddr = Convert.ToUInt32(StartAddrTb.Text ?? "0x0", 16);
+                }
+                catch
+                {
+                    // An unparsable address cancels the download silently, before the control is
+                    // disabled.
+                    return;
+                }
+            }
+
+            // The control is disabled for the whole load and program sequence so a second click
+            // cannot start a parallel run.
+            IsEnabled = false;
+            // Programming runs only if the file loads and a programmer can be set up; either
+            // failure skips straight to re-enabling.
+            if (ViewMode!.TryLoadMemory(FilePathTextBox.Text, startAddr, out var mem))
+            {
+                if (ViewMode.SetProgrammer())
+                {
+                    await ViewMode.Programmer!.ProgramMultiReginAsync(mem.SegmentList, eraseMode, programMode, verifyMode);
+                }
+            }
+            // Not reached if the awaited programming throws, which would leave the control
+            // disabled.
+            IsEnabled = true;
+        }
+    }
+}
