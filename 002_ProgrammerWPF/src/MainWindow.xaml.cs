@@ -9,7 +9,6 @@ using System.Windows.Interop;
 
 using ProgrammerWPF.SubControls;
 using ProgrammerWPF.SubWindow;
-using ProgrammerWPF.SerialTools;
 using ProgrammerWPF.ViewModels;
 using ProgrammerWPF.UserControls;
 
@@ -120,6 +119,15 @@ namespace ProgrammerWPF
             {
                 LogControl.AddLog(e, LogBox.Level.Error);
             };
+            // 进度条跟随编程器的进度值与阶段（事件来自后台线程）
+            ViewMode.Programmer.PropertyChanged += (sender, e) =>
+            {
+                Dispatcher.Invoke(() =>
+                {
+                    ProgressControl.ProgressValue = ViewMode.Programmer.ProgressValue;
+                    ProgressControl.StatusTextBlock.Text = ViewMode.Programmer.ProgressStatus;
+                });
+            };
         }
 
         #endregion
@@ -142,24 +150,33 @@ namespace ProgrammerWPF
                         programmerArgs = args;
                         break;
                     }
-                case ToolChain.Serial:
+                case ToolChain.Uart:
                     {
                         var args = UartConfiguration.GetProgrammerArgs();
                         args.MCUInfo = ViewMode.McuInfo;
                         programmerArgs = args;
                         break;
                     }
-                case ToolChain.DFU:
+                case ToolChain.USB:
                     {
                         var args = USBConfiguration.GetProgrammerArgs();
                         args.MCUInfo = ViewMode.McuInfo;
                         programmerArgs = args;
                         break;
                     }
-                case ToolChain.JLink:
+                case ToolChain.PYProgrammer:
                     {
                         var args = ProgrammerConfiguration.GetProgrammerArgs();
                         args.MCUInfo = ViewMode.McuInfo;
+                        programmerArgs = args;
+                        break;
+                    }
+                case ToolChain.JLink:
+                    {
+                        var args = JLinkConfiguration.GetProgrammerArgs();
+                        args.Name = ViewMode.McuInfo.Name;
+                        args.FlashStart = ViewMode.McuInfo.FlashAddr;
+                        args.FlashEnd = ViewMode.McuInfo.FlashAddr + ViewMode.McuInfo.FlashSize;
                         programmerArgs = args;
                         break;
                     }

@@ -17,8 +17,8 @@ namespace ProgrammerWPF
             Data = mem;
             // Built once from Data. Assigning Data later does not rebuild the table.
             MemDataTable = MemoryTableConverter.ToTable(Data);
-            // Converts the bit width to a zero-based index: 8 gives 0, 16 gives 1, 32 gives 3.
-            DataWidthSelect = MemoryTableConverter.DataWidth / 8 - 1;
+            // Converts the bit width to the width ComboBox's index: 8 gives 0, 16 gives 1, 32 gives 2.
+            DataWidthSelect = MemoryTableConverter.DataWidth == 32 ? 2 : MemoryTableConverter.DataWidth / 8 - 1;
         }
 
         public string? Path { get; set; }

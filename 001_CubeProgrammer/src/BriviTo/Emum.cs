@@ -14,14 +14,15 @@ namespace CubeProgrammer.BriviTo
     };
 
     /// <summary>
-    /// One-byte command codes; the four values are consecutive from 0x8D.
+    /// One-byte command codes; the first four values are consecutive from 0x8D.
     /// </summary>
     enum LinkCommand : byte
     {
         CMD_ERASE = 0x8D,
         CMD_PROGRAMM = 0x8E,
         CMD_READ = 0x8F,
-        CMD_COMMON = 0x90
+        CMD_COMMON = 0x90,
+        CMD_VERIFY = 0x91
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using CubeProgrammer.Interfaces;
 using CubeProgrammer.BriviTo.Offline;
 using CubeProgrammer.BriviTo.Online;
+using CubeProgrammer.JLink;
 using CubeProgrammer.Uart;
 using DataManager;
 
@@ -168,6 +169,9 @@ namespace CubeProgrammer.Core
                 case ToolChain.Uart:
                 case ToolChain.USB:
                     InternalProgrammer = new UartProgrammer();
+                    break;
+                case ToolChain.JLink:
+                    InternalProgrammer = new JLinkProgrammer();
                     break;
                 default:
                     Error?.Invoke(this, MethodFailedString + "Unsupported tool");
@@ -646,9 +650,9 @@ namespace CubeProgrammer.Core
                 }
                 else
                 {
-                    // A single region is reported as one step.
+                    // A single region is reported as one step, numbered from 0 as in the multi-region path.
                     notification?.TotalSteps(1);
-                    notification?.OnStepBegin(1);
+                    notification?.OnStepBegin(0);
 
                     // Erase, program and verify run in this order and stop at the first failure.
                     // ProgressStatus then keeps the name of the stage that failed.

@@ -34,8 +34,8 @@ namespace CubeProgrammer.Core
         }
         // 已使用大小
         public int Used { get { return Remain(); } }
-        // 剩余大小
-        public int Empty { get { return Capacity - Used; } }
+        // 剩余大小：留空一个字节，否则写满时 End 追上 Start，与空无法区分
+        public int Empty { get { return Capacity - Used - 1; } }
         // 是否为空
         public bool IsEmpty { get { return Start == End; } }
 
@@ -109,8 +109,8 @@ namespace CubeProgrammer.Core
         /// <param name="drop">是否丢弃</param>
         public void Write(byte[] buffer, int offset, int count, bool drop = false)
         {
-            // Throws even when drop is true.
-            if (count > Capacity)
+            // Throws even when drop is true. At most Capacity - 1 bytes fit.
+            if (count >= Capacity)
                 throw new ArgumentOutOfRangeException("count");
 
             // With drop, the oldest unread bytes are discarded to make room. Without it, the write

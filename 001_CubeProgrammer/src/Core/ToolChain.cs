@@ -26,6 +26,11 @@ namespace CubeProgrammer.Core
         /// PY-Programmer
         /// </summary>
         [Description("PY-Programmer")] PYProgrammer,
+
+        /// <summary>
+        /// J-Link
+        /// </summary>
+        [Description("J-Link")] JLink,
     }
 
     /// <summary>

@@ -301,7 +301,7 @@ namespace CubeProgrammer.Interfaces
     }
 
     /// <summary>
-    /// TotalSteps comes first; step indices from the multi-region path start at 0.
+    /// TotalSteps comes first; step indices start at 0.
     /// </summary>
     interface IOperationNotification
     {

@@ -6,7 +6,6 @@ using LibUsbDotNet;
 using LibUsbDotNet.Info;
 using LibUsbDotNet.LibUsb;
 using MCUDataBase;
-using ProgrammerWPF.Tools;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -1,6 +1,5 @@
 using MCUDataBase;
 using Programmer.Properties;
-using ProgrammerWPF.ExternalLoader;
 using ProgrammerWPF.ViewModels;
 using CubeProgrammer.Core;
 using CubeProgrammer.BriviTo.Offline;
@@ -11,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using CubeProgrammer.DataType;
 
 namespace ProgrammerWPF.SubControls
 {

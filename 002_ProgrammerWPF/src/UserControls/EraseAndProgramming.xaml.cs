@@ -26,15 +26,15 @@ namespace ProgrammerWPF.UserControls
         {
             if (ChipEraseRbt.IsChecked == true)
             {
-                return EraseMode.EraseChip;
+                return EraseMode.Chip;
             }
             else if (SectorEraseRbt.IsChecked == true)
             {
-                return EraseMode.EraseSectors;
+                return EraseMode.Sector;
             }
             else if (PageEraseRbt.IsChecked == true)
             {
-                return EraseMode.EraseAuto;
+                return EraseMode.Auto;
             }
             else if (NotEraseRbt.IsChecked == true)
             {
@@ -43,14 +43,14 @@ namespace ProgrammerWPF.UserControls
             else
             {
                 SectorEraseRbt.IsChecked = true;
-                return EraseMode.EraseSectors;
+                return EraseMode.Sector;
             }
         }
         private ProgramMode GetProgramMode()
         {
             if (ProgramCbt.IsChecked == true)
             {
-                return ProgramMode.Program;
+                return ProgramMode.Page;
             }
             else
             {
@@ -61,11 +61,11 @@ namespace ProgrammerWPF.UserControls
         {
             if (VerifyCbt.IsChecked == true)
             {
-                return VerifyMode.VerifyWhileProgram;
+                return VerifyMode.Auto;
             }
             else
             {
-                return VerifyMode.Nothingded;
+                return VerifyMode.None;
             }
         }
 

@@ -43,8 +43,7 @@ public partial class OptionBytes : UserControl
 
     public Memory Memory
     {
-        // Wraps the live buffer without copying, so callers such as DefaultMem hold the same array
-        // that later edits change.
+        // The segment copies the live buffer, so DefaultMem keeps the bytes it was taken with.
         get => new Memory { SegmentList = { new Segment(ViewMode!.McuInfo.OBAddr, _currentBytes) } };
 
         set
@@ -388,7 +387,7 @@ public partial class OptionBytes : UserControl
             // The whole buffer is programmed with erase and without verification. The Verify
             // button does the comparison separately.
             await ViewMode.Programmer!.ProgramSingleReginAsync(ViewMode.McuInfo.OBAddr, _currentBytes, 0,
-                _currentBytes.Length, EraseMode.Erase, ProgramMode.Normal, VerifyMode.None, null);
+                _currentBytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null);
         }
 
         IsEnabled = true;
@@ -417,8 +416,7 @@ public partial class OptionBytes : UserControl
 
     private void DefButton_Click(object sender, RoutedEventArgs e)
     {
-        // DefaultMem wraps the same array as the live buffer, so this re-applies the current
-        // buffer contents.
+        // DefaultMem holds a copy taken when the view was built, so this restores the defaults.
         Memory = DefaultMem;
     }
 

@@ -10,7 +10,7 @@ namespace ProgrammerWPF.ViewModels
 {
     public class UsbDfuDeviceHelper 
     { 
-        public Info.LocationId locationId { get; set; } 
+        public LibUsbDotNet.Info.LocationId locationId { get; set; } 
         public override string ToString() => $"[USB{locationId}] {DeviceName}";
         public string DeviceName { get; set; } = "Valdavan DFU Device";
     }

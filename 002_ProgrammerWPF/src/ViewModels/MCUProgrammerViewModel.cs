@@ -1,11 +1,8 @@
 using System.Runtime.CompilerServices;
 
 using CubeProgrammer.Core;
-using CubeProgrammer.Options;
 
-using MCUDataBase.DataBase;
-
-using ProgrammerWPF.UserControls.LogBox;
+using static ProgrammerWPF.UserControls.LogBox;
 
 namespace ProgrammerWPF.ViewModels
 {

@@ -9,7 +9,7 @@ namespace CubeProgrammer.BriviTo.Online
     /// Debug-probe path: loads a flash algorithm from the device database for the target address
     /// range before erasing or writing.
     /// </summary>
-    class OnlineProgrammer: OnlineProgrammerProtocol, IConnection, IRead, IWrite, IEraseChip, IEraseSector
+    class OnlineProgrammer: OnlineProgrammerProtocol, IConnection, IRead, IWrite, IEraseChip, IEraseSector, IGoto
     {
         private Algorithm algorithm;
         public void SetProgrammerArgs(ProgrammerArgs Arguments)
