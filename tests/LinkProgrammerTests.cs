@@ -47,6 +47,15 @@ namespace CubeProgrammer.Tests
         }
 
         [Fact]
+        public async Task OptionBytesApplyAndReadBackAsTheOptionBytesPageDoes()
+        {
+            var programmer = NewProgrammer();
+            var bytes = Helpers.Pattern(0x10, 8);
+            Assert.True(await programmer.ProgramSingleReginAsync(mcu.OBAddr, bytes, 0, bytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null));
+            Assert.Equal(bytes, await Helpers.Read(programmer, mcu.OBAddr, bytes.Length));
+        }
+
+        [Fact]
         public async Task EraseChipLeavesTheFlashBlank()
         {
             var programmer = NewProgrammer();
