@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CubeProgrammer.Core;
 using CubeProgrammer.Interfaces;
 using MCUDataBase;
 
@@ -104,13 +105,6 @@ namespace Stubs
                 output.Enqueue(b);
         }
 
-        private static byte Xor(byte[] bytes, int count, byte seed = 0)
-        {
-            for (int i = 0; i < count; i++)
-                seed ^= bytes[i];
-            return seed;
-        }
-
         private bool Locate(uint address, int count, out byte[] data, out int at)
         {
             foreach (var region in regions)
@@ -137,7 +131,7 @@ namespace Stubs
 
         private uint Address() => (uint)(received[0] << 24 | received[1] << 16 | received[2] << 8 | received[3]);
 
-        private bool AddressValid() => Xor(received, 4) == received[4] && Locate(Address(), 1, out _, out _);
+        private bool AddressValid() => Utils.GetXOR(received, 0, 4) == received[4] && Locate(Address(), 1, out _, out _);
 
         /// <summary>
         /// The bootloader's logic: each yield asks for that many bytes, which then stand in received.
@@ -198,10 +192,10 @@ namespace Stubs
                     case WriteMemory:
                     case ExtendedWriteMemory:
                         yield return cmd == WriteMemory ? 1 : 2;
-                        byte seed = Xor(received, received.Length);
+                        byte seed = Utils.GetXOR(received, 0, received.Length);
                         int count = (cmd == WriteMemory ? received[0] : received[0] << 8 | received[1]) + 1;
                         yield return count + 1;
-                        if (Xor(received, count, seed) != received[count] || !Locate(address, count, out data, out at))
+                        if (Utils.GetXOR(received, 0, count, seed) != received[count] || !Locate(address, count, out data, out at))
                         {
                             Send(NACK);
                             break;
@@ -228,7 +222,7 @@ namespace Stubs
                         {
                             // 0xFFFF: the whole chip; 0xFF and an index: that bank (bank 0 is the whole flash)
                             yield return 1;
-                            bool valid = Xor(head, 2) == received[0] && (head[1] == 0xFF || head[1] == 0);
+                            bool valid = Utils.GetXOR(head, 0, 2) == received[0] && (head[1] == 0xFF || head[1] == 0);
                             Send(valid && EraseRange(mcu.FlashAddr, mcu.FlashSize) ? ACK : NACK);
                             break;
                         }
@@ -236,7 +230,7 @@ namespace Stubs
                         yield return (head[1] + 1) * 2 + 1;
                         uint unit = head[0] == 0x10 ? mcu.PageSize : mcu.SectorSize;
                         int items = head[1] + 1;
-                        bool ok = (head[0] == 0x10 || head[0] == 0x20) && Xor(received, items * 2, Xor(head, 2)) == received[items * 2];
+                        bool ok = (head[0] == 0x10 || head[0] == 0x20) && Utils.GetXOR(received, 0, items * 2, Utils.GetXOR(head, 0, 2)) == received[items * 2];
                         for (int i = 0; ok && i < items; i++)
                         {
                             ok = EraseRange(mcu.FlashAddr + (uint)(received[i * 2] << 8 | received[i * 2 + 1]) * unit, unit);
