@@ -92,6 +92,16 @@ namespace CubeProgrammer.Tests
         }
 
         [Fact]
+        public async Task OptionBytesApplyThenReadBack()
+        {
+            var programmer = NewProgrammer(new UartBootloader(mcu));
+            var bytes = Helpers.Pattern((int)mcu.OBSize, 8);
+            // as the Option Bytes page's Apply and Read buttons call it
+            Assert.True(await programmer.ProgramSingleReginAsync(mcu.OBAddr, bytes, 0, bytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null));
+            Assert.Equal(bytes, await Helpers.Read(programmer, mcu.OBAddr, bytes.Length));
+        }
+
+        [Fact]
         public async Task RunToAppJumpsToTheLowestWrittenAddressOnDisconnect()
         {
             var bootloader = new UartBootloader(mcu);

@@ -35,7 +35,8 @@ namespace Stubs
             ReadProtected = readProtected;
             regions.Add((mcu.FlashAddr, Blank(mcu.FlashSize)));
             if (mcu.HasOB)
-                regions.Add((mcu.OBAddr, Blank(mcu.OBSize)));
+                // the option bytes sit in a flash page of their own
+                regions.Add((mcu.OBAddr, Blank(Math.Max(mcu.PageSize, mcu.OBSize))));
             regions.Add((mcu.RamAddr, Blank(mcu.RamSize)));
         }
 

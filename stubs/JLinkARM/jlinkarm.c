@@ -1,21 +1,26 @@
 /* Stand-in for the J-Link DLL (JLinkARM.dll): the probe and its library can't be had here. It
    exports the functions that JLinkProgrammer calls over an in-memory target: a flash of 128 KiB at
-   0x08000000, erased to 0xFF, and 32 KiB of RAM at 0x20000000. */
+   0x08000000 and the 128-byte option-byte page at 0x1FFF0E80, both erased to 0xFF, and 32 KiB of
+   RAM at 0x20000000. */
 #include <stdint.h>
 #include <string.h>
 
 #define FLASH_BASE 0x08000000u
 #define FLASH_SIZE 0x20000u
+#define OB_BASE 0x1FFF0E80u
+#define OB_SIZE 0x80u
 #define RAM_BASE 0x20000000u
 #define RAM_SIZE 0x8000u
 
-static uint8_t flash[FLASH_SIZE], ram[RAM_SIZE];
+static uint8_t flash[FLASH_SIZE], ob[OB_SIZE], ram[RAM_SIZE];
 static int powered, opened, connected, go_count;
 
 static uint8_t *locate(uint32_t addr, uint32_t size)
 {
     if (addr >= FLASH_BASE && (uint64_t)addr + size <= (uint64_t)FLASH_BASE + FLASH_SIZE)
         return flash + (addr - FLASH_BASE);
+    if (addr >= OB_BASE && (uint64_t)addr + size <= (uint64_t)OB_BASE + OB_SIZE)
+        return ob + (addr - OB_BASE);
     if (addr >= RAM_BASE && (uint64_t)addr + size <= (uint64_t)RAM_BASE + RAM_SIZE)
         return ram + (addr - RAM_BASE);
     return 0;
@@ -27,6 +32,7 @@ const char *JLINKARM_Open(void)
 {
     if (!powered) {
         memset(flash, 0xFF, sizeof flash);
+        memset(ob, 0xFF, sizeof ob);
         powered = 1;
     }
     opened = 1;
