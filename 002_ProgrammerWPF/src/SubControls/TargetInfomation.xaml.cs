@@ -10,7 +10,7 @@ namespace ProgrammerWPF.SubControls
     {
         public TargetInfomation()
         {
-            // Empty view. The constructor only loads the XAML.
+            // The constructor only loads the XAML; the view binds to the inherited DataContext.
             InitializeComponent();
         }
     }
