@@ -14,6 +14,8 @@ namespace CubeProgrammer.Tests
     {
         [DllImport("JLinkARM.dll")]
         private static extern int JLINKSTUB_GoCount();
+        [DllImport("JLinkARM.dll")]
+        private static extern uint JLINKSTUB_PC();
 
         private static Programmer NewProgrammer()
         {
@@ -53,6 +55,7 @@ namespace CubeProgrammer.Tests
             int before = JLINKSTUB_GoCount();
             Assert.True(programmer.JumpToAddress(0x08000000));
             Assert.Equal(before + 1, JLINKSTUB_GoCount());
+            Assert.Equal(0x08000000u, JLINKSTUB_PC());
         }
     }
 }

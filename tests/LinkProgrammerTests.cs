@@ -98,6 +98,17 @@ namespace CubeProgrammer.Tests
         }
 
         [Fact]
+        public async Task AFailedAlgorithmDownloadIsTriedAgain()
+        {
+            var programmer = NewProgrammer();
+            var data = Helpers.Pattern(0x80, 9);
+            probe.RefuseAlgorithm = true;
+            Assert.False(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            probe.RefuseAlgorithm = false;
+            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+        }
+
+        [Fact]
         public async Task PyProgrammerLogsEachStepOfADownload()
         {
             var programmer = NewProgrammer(ToolChain.PYProgrammer);

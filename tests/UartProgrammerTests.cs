@@ -15,7 +15,7 @@ namespace CubeProgrammer.Tests
     /// </summary>
     public class UartProgrammerTests
     {
-        private const byte ExtendedErase = 0x44, LegacyErase = 0x41;
+        private const byte ExtendedErase = 0x44, LegacyErase = 0x43;
         private readonly McuInfo mcu = Helpers.Mcu();
         private List<string> log;
 
@@ -25,9 +25,10 @@ namespace CubeProgrammer.Tests
             return Helpers.NewProgrammer(ToolChain.Uart, args, out log);
         }
 
+        // Both in the first sector, so erasing it for one wipes the other.
         private static Segment[] TwoSegments() => new[]
         {
-            new Segment(0x08001000, Helpers.Pattern(0x90, 1)),
+            new Segment(0x08000800, Helpers.Pattern(0x90, 1)),
             new Segment(0x08000400, Helpers.Pattern(0x100, 2)),
         };
 
@@ -37,18 +38,19 @@ namespace CubeProgrammer.Tests
         }
 
         [Theory]
-        [InlineData(ExtendedErase)]
-        [InlineData(LegacyErase)]
-        public async Task DownloadTwoSegmentsThenReadBack(byte eraseCommand)
+        [InlineData(ExtendedErase, EraseMode.Sector)]
+        [InlineData(LegacyErase, EraseMode.Sector)]
+        [InlineData(ExtendedErase, EraseMode.Chip)]
+        public async Task DownloadTwoSegmentsThenReadBack(byte eraseCommand, EraseMode erase)
         {
             var bootloader = new UartBootloader(mcu, eraseCommand);
             var programmer = NewProgrammer(bootloader);
             var segments = TwoSegments();
-            Assert.True(await programmer.ProgramMultiReginAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramMultiReginAsync(segments, erase, ProgramMode.Page, VerifyMode.Auto));
             foreach (var segment in segments)
                 Assert.Equal(segment.DataList, await Helpers.Read(programmer, segment.StartAddress, segment.DataList.Count));
-            // the page written to 0x08001000 was padded with 0xFF
-            AssertBlank(bootloader, 0x08001090, 0x70);
+            // the page written to 0x08000800 was padded with 0xFF
+            AssertBlank(bootloader, 0x08000890, 0x70);
         }
 
         [Theory]
@@ -74,7 +76,13 @@ namespace CubeProgrammer.Tests
                 Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
                 Assert.True(programmer.Connect());
                 Assert.True(programmer.EraseBank(0));
+                // -1 is the whole-chip form
+                Assert.True(programmer.EraseBank(-1));
                 programmer.Disconnect();
+                AssertBlank(bootloader, mcu.FlashAddr, (int)mcu.FlashSize);
+
+                Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
+                Assert.True(await programmer.ProgramSingleReginAsync(0x08000880, null, 0, 0x90, EraseMode.Bank, ProgramMode.None, VerifyMode.None));
                 AssertBlank(bootloader, mcu.FlashAddr, (int)mcu.FlashSize);
             }
         }
@@ -122,6 +130,19 @@ namespace CubeProgrammer.Tests
             Assert.True(await programmer.ProgramMultiReginAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.False(bootloader.ReadProtected);
             Assert.Equal(segments[1].DataList, await Helpers.Read(programmer, 0x08000400, 0x100));
+        }
+
+        [Fact]
+        public async Task ChoosingTheToolAgainWhileConnectedClosesTheOldConnection()
+        {
+            var programmer = NewProgrammer(new UartBootloader(mcu));
+            Assert.True(programmer.Connect());
+            var bootloader = new UartBootloader(mcu);
+            programmer.SetProgrammer(ToolChain.Uart, new UartProgrammerArgs { Port = bootloader, MCUInfo = mcu });
+            Assert.False(programmer.IsConnected);
+            var data = Helpers.Pattern(0x80, 9);
+            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.Equal(data[0], bootloader[0x08000000]);
         }
 
         [Fact]

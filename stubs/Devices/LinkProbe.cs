@@ -31,6 +31,11 @@ namespace Stubs
         /// </summary>
         public int Compares { get; private set; }
 
+        /// <summary>
+        /// While set, the probe refuses to take a flash algorithm.
+        /// </summary>
+        public bool RefuseAlgorithm { get; set; }
+
         public int DefaultReadTimeout => 1000;
         public int ReadTimeout { get; set; } = 1000;
 
@@ -80,6 +85,8 @@ namespace Stubs
                         GoAddress = BinaryPrimitives.ReadUInt32LittleEndian(packet.AsSpan(3));
                     return Success;
                 case SubWriteFlashAlgo:
+                    if (RefuseAlgorithm)
+                        return ErrorAlgoDownload;
                     sectorSize = BinaryPrimitives.ReadUInt32LittleEndian(packet.AsSpan(10));
                     algoAddr = BinaryPrimitives.ReadUInt32LittleEndian(packet.AsSpan(18));
                     algoSize = BinaryPrimitives.ReadUInt32LittleEndian(packet.AsSpan(22));

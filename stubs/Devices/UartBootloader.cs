@@ -14,7 +14,7 @@ namespace Stubs
     {
         private const byte ACK = 0x79, NACK = 0x1F;
         private const byte Get = 0x00, GetID = 0x02, ReadMemory = 0x11, Go = 0x21, WriteMemory = 0x31,
-            ExtendedWriteMemory = 0x32, Erase = 0x41, ExtendedErase = 0x44, ReadoutUnprotect = 0x92;
+            ExtendedWriteMemory = 0x32, Erase = 0x43, ExtendedErase = 0x44, ReadoutUnprotect = 0x92;
         // The commands whose start address follows the command, with its checksum.
         private static readonly byte[] AddressedCommands = { ReadMemory, Go, WriteMemory, ExtendedWriteMemory, Erase };
 
@@ -27,7 +27,7 @@ namespace Stubs
         // The bytes handed to the device logic for its last request.
         private byte[] received;
 
-        /// <param name="eraseCommand">0x44 (extended erase) or 0x41 (legacy erase), listed by Get.</param>
+        /// <param name="eraseCommand">0x44 (extended erase) or 0x43 (legacy erase), listed by Get.</param>
         public UartBootloader(McuInfo mcu, byte eraseCommand = ExtendedErase, bool readProtected = false)
         {
             this.mcu = mcu;
@@ -68,8 +68,8 @@ namespace Stubs
 
         public bool DeInit() => true;
 
-        // A serial port's input is not dropped after an ACK: the reply that follows stays.
-        public void ClearReadBuffer() { }
+        // Drops the bytes sent and not yet read, as a port that discards its input does.
+        public void ClearReadBuffer() => output.Clear();
         public void ClearWriteBuffer() { }
 
         public bool Write(byte[] buffer, int offset, int count)

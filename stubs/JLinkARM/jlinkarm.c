@@ -14,6 +14,7 @@
 
 static uint8_t flash[FLASH_SIZE], ob[OB_SIZE], ram[RAM_SIZE];
 static int powered, opened, connected, go_count;
+static uint32_t pc;
 
 static uint8_t *locate(uint32_t addr, uint32_t size)
 {
@@ -87,6 +88,16 @@ int JLINK_EraseChip(void)
     return 0;
 }
 
+/* Register 15 is the program counter; the other registers are taken and kept nowhere. */
+char JLINKARM_WriteReg(int index, uint32_t data)
+{
+    if (!connected)
+        return 1;
+    if (index == 15)
+        pc = data;
+    return 0;
+}
+
 void JLINKARM_Go(void)
 {
     if (connected)
@@ -95,3 +106,6 @@ void JLINKARM_Go(void)
 
 /* Not a J-Link function: lets a test see how many times the target was started. */
 int JLINKSTUB_GoCount(void) { return go_count; }
+
+/* Not a J-Link function: lets a test see where the target resumes. */
+uint32_t JLINKSTUB_PC(void) { return pc; }

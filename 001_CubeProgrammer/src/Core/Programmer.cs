@@ -157,7 +157,10 @@ namespace CubeProgrammer.Core
         {
             // Uart and USB share the same UartProgrammer. For an unknown tool the previous
             // InternalProgrammer and ProgrammerArgs stay in place and the exception reaches the
-            // caller.
+            // caller. An open connection is closed first, so the next operation connects the new
+            // programmer with its args.
+            if (IsConnected)
+                Disconnect();
             switch (tool)
             {
                 case ToolChain.BriviTo:
@@ -219,8 +222,7 @@ namespace CubeProgrammer.Core
         /// <returns></returns>
         public bool Connect()
         {
-            // Reopens the progress gate, because ReadBackVerify returns early on a read failure
-            // while the gate is still closed.
+            // Reopens the progress gate for the operation that follows.
             CanUpdateProgress = true;
 
             // 不支持 Connect
@@ -544,7 +546,10 @@ namespace CubeProgrammer.Core
 
                 // 读取明确长度的数据，确保不多读（针对页面编程器、其他有尾处理例如PY32）
                 if (this.Read(address, readbuffer, 0, size) == false)
+                {
+                    CanUpdateProgress = true;
                     return address;
+                }
 
                 CanUpdateProgress = true;
 
@@ -670,6 +675,7 @@ namespace CubeProgrammer.Core
                     }
                     else
                     {
+                        notification?.OnStepEnd(0);
                         // Runs on the Task.Run worker thread and before the automatic disconnect,
                         // so the delegate can still use the connection.
                         action?.Invoke(this);
@@ -709,8 +715,8 @@ namespace CubeProgrammer.Core
                 }
                 else
                 {
-                    // segments is enumerated twice, once by Count and once by foreach, so it must
-                    // yield the same sequence both times.
+                    // segments is enumerated more than once (by Count, by the erase and by
+                    // foreach), so it must yield the same sequence each time.
                     notification?.TotalSteps(segments.Count());
                     foreach (var section in segments)
                     {
@@ -718,12 +724,14 @@ namespace CubeProgrammer.Core
                         // Each segment is copied to its own array and handled at its own
                         // StartAddress with offset 0.
                         byte[] buffer = section.DataList.ToArray();
-                        // 擦除阶段
-                        if (DoErase(section.StartAddress, buffer.Length, erase) == false)
+                        // 擦除阶段: every segment is erased in the first step, before any is
+                        // programmed, because an erase of the whole chip, or of a sector that two
+                        // segments share, would wipe the segments programmed before it.
+                        if (index == 0 && segments.Any(s => DoErase(s.StartAddress, s.DataList.Count, erase) == false))
                         {
                             ret = false;
-                            // Remaining segments are skipped, and OnStepEnd is not raised for the
-                            // failing one.
+                            // No segment is programmed, and OnStepEnd is not raised for the first
+                            // step.
                             break;
                         }
                         // 写入阶段
@@ -783,7 +791,8 @@ namespace CubeProgrammer.Core
                     ret = this.EraseChip(address, (uint)count);
                     break;
                 case EraseMode.Bank:
-                    ret = this.EraseBank(count);
+                    // Every MCU in the database has a single flash bank, bank 0.
+                    ret = this.EraseBank(0);
                     break;
                 case EraseMode.Sector:
                     ret = this.EraseSector(address, (uint)count);

@@ -178,7 +178,7 @@ namespace CubeProgrammer.Core
         public static int[] ByteToInt32LSB(byte[] arrByte, int offset, int size)
         {
             List<int> intArr = new List<int>();
-            for (int i = offset; i < size; i += 4)
+            for (int i = offset; i < offset + size; i += 4)
             {
                 // Each step reads 4 bytes starting at i. BitConverter uses the machine's byte
                 // order.

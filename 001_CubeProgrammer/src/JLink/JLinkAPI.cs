@@ -51,6 +51,12 @@ namespace CubeProgrammer.JLink
         [DllImport(DllName)]
         public static extern int JLINK_EraseChip();
 
+        /// <summary>
+        /// Returns 0 on success.
+        /// </summary>
+        [DllImport(DllName)]
+        public static extern byte JLINKARM_WriteReg(int regIndex, uint data);
+
         [DllImport(DllName)]
         public static extern void JLINKARM_Go();
 

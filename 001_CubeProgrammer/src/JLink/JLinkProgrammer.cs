@@ -96,6 +96,11 @@ namespace CubeProgrammer.JLink
 
         public bool JumpToAddress(uint address)
         {
+            // Register 15 is the program counter, where the core resumes.
+            if (JLINKARM_WriteReg(15, address) != 0)
+            {
+                return false;
+            }
             JLINKARM_Go();
             return true;
         }

@@ -22,6 +22,8 @@ namespace CubeProgrammer.Uart
 
         protected bool SendCommandID(UartCommand cmd)
         {
+            // Drops any leftover bytes before a command so they are not read as its reply.
+            Port.ClearReadBuffer();
             return SendByteAndNByte((byte)cmd) && WaitAck();
         }
 
@@ -30,8 +32,6 @@ namespace CubeProgrammer.Uart
             byte[] buffer = new byte[1];
             if (Read(buffer, 0, 1) && buffer[0] == 0X79)
             {
-                // Drops any leftover bytes after an ACK so they are not read as the next reply.
-                Port.ClearReadBuffer();
                 return true;
             }
             LogTrace("Failed to wait ACK");

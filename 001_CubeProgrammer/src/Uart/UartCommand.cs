@@ -13,7 +13,7 @@ namespace CubeProgrammer.Uart
         Go           = 0x21,    
         WriteMemory  = 0x31,
         ExtendedWriteMemory = 0x32,
-        Erase        = 0x41,
+        Erase        = 0x43,
         ExtendedErase= 0x44,       
         WriteProtect = 0x63,
         WriteUnprotect =  0x73,

@@ -14,7 +14,7 @@ namespace CubeProgrammer.Uart
     class UartProgrammer : UartProgrammerProtocol, IConnection, IEraseChip, IEraseBank, IEraseSector, IErasePage, IRead, IWrite, IGoto
     {
         /// <summary>
-        /// Starts true and is cleared by HandShake only when the chip lists command 0x41, so erases
+        /// Starts true and is cleared by HandShake only when the chip lists command 0x43, so erases
         /// use two-byte page or sector numbers unless the older command is reported.
         /// </summary>
         private bool UseExtEraseCmd = true;      // the X parameter is 2 bytes
@@ -130,7 +130,7 @@ namespace CubeProgrammer.Uart
         {
             var param = new byte[2];
             param[0] = 0xff;
-            if (index < 0) throw new ArgumentOutOfRangeException(nameof(index));
+            if (index < -1) throw new ArgumentOutOfRangeException(nameof(index));
             // The first byte 0xFF with a small second byte selects a bank; index -1 casts to 0xFF,
             // giving 0xFFFF, the whole-chip form used by MinErase.
             param[1] = (byte)index;
@@ -490,9 +490,9 @@ namespace CubeProgrammer.Uart
                             Port.ReadTimeout = Port.DefaultReadTimeout;
                             if (CMD_Get(out byte version, out byte[] commands))
                             {
-                                // A chip that lists 0x41 gets the legacy erase command instead of
+                                // A chip that lists 0x43 gets the legacy erase command instead of
                                 // the extended one.
-                                if (commands.Contains((byte)0x41))
+                                if (commands.Contains((byte)UartCommand.Erase))
                                 {
                                     UseExtEraseCmd = false;
                                 }

@@ -156,7 +156,7 @@ namespace CubeProgrammer.Uart
             byte[] param = new byte[size + 1];
 
             // 514 bytes is the two count bytes plus 256 two-byte numbers.
-            if (size <= 514 && SendCommandID(UartCommand.ExtendedErase) && Write(buffer, 0, 2))
+            if (size <= 514 && SendCommandID(UartCommand.ExtendedErase) && Write(buffer, offset, 2))
             {
 
                 Array.Copy(buffer, offset, param, 0, size);
@@ -174,6 +174,7 @@ namespace CubeProgrammer.Uart
                         Port.ReadTimeout = Port.DefaultReadTimeout;
                         return true;
                     }
+                    Port.ReadTimeout = Port.DefaultReadTimeout;
                 }
             }
             return false;

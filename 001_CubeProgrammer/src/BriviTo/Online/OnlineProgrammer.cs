@@ -94,7 +94,10 @@ namespace CubeProgrammer.BriviTo.Online
             double erase_size_t = 0;
             ProgressValue = 0;
 
-            CheckAlgorithm(startaddr, size);
+            if (!CheckAlgorithm(startaddr, size))
+            {
+                return false;
+            }
             // Steps by whole sectors from startaddr; a start that is not sector-aligned is not
             // rounded down.
             for (uint i = startaddr; i < (startaddr + size); i += onlineProgrammerArgs.MCUInfo.SectorSize)
@@ -121,13 +124,12 @@ namespace CubeProgrammer.BriviTo.Online
                     if (addr1 <= addr && addr + size <= addr2)
                     {
                         // The first algorithm whose region holds the whole range is loaded; the
-                        // probe is torn down and set up again around the load.
+                        // probe is torn down and set up again around the load, and the flag is set
+                        // only when both succeed.
                         algorithm = algo;
                         DeInit();
-                        onlineProgrammerArgs.IsTargetFlashInit = true;
-                        WriteFlashAlgo(onlineProgrammerArgs.MCUInfo, algorithm);
-                        Init();
-                        return true;
+                        onlineProgrammerArgs.IsTargetFlashInit = WriteFlashAlgo(onlineProgrammerArgs.MCUInfo, algorithm) && Init();
+                        return onlineProgrammerArgs.IsTargetFlashInit;
                     }
                 }
             }
