@@ -69,7 +69,7 @@ namespace ProgrammerWPF
                         list.Add(element);
                     }
                 }
-                list.AddRange(GetChildObjects<T>(child, ""));
+                list.AddRange(GetChildObjects<T>(child, name));
             }
             return list;
         }

@@ -117,7 +117,8 @@ namespace LibUsbDotNet
     }
 
     /// <summary>
-    /// Writes one output report a call; the transferred length counts the report-ID byte.
+    /// Writes one output report a call; the transferred length counts the data bytes, without the
+    /// report ID.
     /// </summary>
     public class UsbEndpointWriter
     {
@@ -140,7 +141,7 @@ namespace LibUsbDotNet
                 int length = Math.Min(count, reportLength - 1);
                 Array.Copy(buffer, offset, report, 1, length);
                 stream.Write(report);
-                transferLength = length + 1;
+                transferLength = length;
                 return Error.Success;
             }
             catch (TimeoutException)

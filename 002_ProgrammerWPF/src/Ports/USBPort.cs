@@ -50,9 +50,11 @@ namespace ProgrammerWPF.Ports
         {
             try
             {
-                // A device already held counts as initialised and is not searched for again.
-                if (usbDevice != null)
+                // A device already set up counts as initialised and is not searched for again;
+                // what a failed Init left open is released first.
+                if (IsInit)
                     return true;
+                DeInit();
 
                 // If no device matches the location, Find yields null and Open throws, which lands
                 // in the catch and resets state.
@@ -123,8 +125,8 @@ namespace ProgrammerWPF.Ports
                 // Writes also use ReadTimeout as their per-transfer limit.
                 if (Writer!.Write(buffer, offset, count, ReadTimeout, out var c) != Error.Success)
                     return false;
-                offset += c - 1;
-                count -= c - 1;
+                offset += c;
+                count -= c;
             }
 
             return true;

@@ -16,9 +16,16 @@ public partial class SetMemAddrWindow : Window
 
     private void OKButton_Click(object sender, RoutedEventArgs e)
     {
-        // The text is parsed as hex. An empty or non-hex entry throws, so the dialog stays open
-        // with the old StartAddress.
-        StartAddress = Convert.ToUInt32(StartAddressTextBox.Text, 16);
+        // The text is parsed as hex. An empty or non-hex entry keeps the dialog open with the old
+        // StartAddress.
+        try
+        {
+            StartAddress = Convert.ToUInt32(StartAddressTextBox.Text, 16);
+        }
+        catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
+        {
+            return;
+        }
         DialogResult = true;
     }
 

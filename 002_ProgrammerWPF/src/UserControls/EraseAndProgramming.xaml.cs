@@ -111,10 +111,11 @@ namespace ProgrammerWPF.UserControls
                     // Parsed as base 16, so both "0x08000000" and "08000000" give 134217728.
                     startAddr = Convert.ToUInt32(StartAddrTb.Text ?? "0x0", 16);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // An unparsable address cancels the download silently, before the control is
-                    // disabled.
+                    // An unparsable address cancels the download with a message, before the
+                    // control is disabled.
+                    MessageBox.Show(ex.Message);
                     return;
                 }
             }
@@ -124,15 +125,21 @@ namespace ProgrammerWPF.UserControls
             IsEnabled = false;
             // Programming runs only if the file loads and a programmer can be set up; either
             // failure skips straight to re-enabling.
-            if (ViewMode!.TryLoadMemory(FilePathTextBox.Text, startAddr, out var mem))
+            try
             {
-                if (ViewMode.SetProgrammer())
+                if (ViewMode!.TryLoadMemory(FilePathTextBox.Text, startAddr, out var mem))
                 {
-                    await ViewMode.Programmer!.ProgramMultiReginAsync(mem.SegmentList, eraseMode, programMode, verifyMode);
+                    if (ViewMode.SetProgrammer())
+                    {
+                        await ViewMode.Programmer!.ProgramMultiReginAsync(mem.SegmentList, eraseMode, programMode, verifyMode);
+                    }
                 }
             }
-            // Not reached if the awaited programming throws, which would leave the control
-            // disabled.
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            // Reached also when the programming throws, so the control is never left disabled.
             IsEnabled = true;
         }
     }

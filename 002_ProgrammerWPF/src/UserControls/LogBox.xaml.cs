@@ -109,7 +109,8 @@ namespace ProgrammerWPF.UserControls
                 TextRange textRange = new
                    TextRange(LogTextBox.Document.ContentStart, LogTextBox.Document.ContentEnd);
                 // Saves plain text only; colours are lost.
-                System.IO.File.WriteAllText(saveFileDialog.FileName, textRange.Text);
+                try { System.IO.File.WriteAllText(saveFileDialog.FileName, textRange.Text); }
+                catch (Exception ex) { MessageBox.Show(ex.Message); }
             }
         }
         private void LogBox_Loaded(object sender, RoutedEventArgs e)

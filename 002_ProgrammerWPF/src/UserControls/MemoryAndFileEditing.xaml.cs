@@ -157,7 +157,15 @@ namespace ProgrammerWPF.UserControls
             }
             else
             {
-                await ReadMemory(addr, size);
+                try
+                {
+                    await ReadMemory(addr, size);
+                }
+                catch (Exception ex)
+                {
+                    // A size too large for one buffer, for example.
+                    MessageBox.Show(ex.Message);
+                }
             }
             EnableControl();
         }
@@ -182,17 +190,17 @@ namespace ProgrammerWPF.UserControls
 
         void SaveDataFile(string path)
         {
-            // The extension picks the format. If the Intel Hex write throws, the method returns
-            // without trying the raw writer.
+            // The extension picks the format. If the Intel Hex write throws, the method shows why
+            // and returns without trying the raw writer.
             if (IntelHex.IsFileSupported(path))
             {
                 try { IntelHex.WriteFile(path, MemoryTabResourceList[CurrentIndex].Data); }
-                catch { return; }
+                catch (Exception ex) { MessageBox.Show(ex.Message); return; }
             }
             if (Raw.IsFileSupported(path))
             {
                 try { Raw.WriteFile(path, MemoryTabResourceList[CurrentIndex].Data); }
-                catch { }
+                catch (Exception ex) { MessageBox.Show(ex.Message); }
             }
         }
 

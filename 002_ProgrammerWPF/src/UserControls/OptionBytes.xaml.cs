@@ -223,8 +223,8 @@ public partial class OptionBytes : UserControl
         TextBlock textBlock;
         foreach (var reg in map.Registers.Register)
         {
-            //Set default value
-            WriteU32(_currentBytes, reg.AddressOffset, reg.ResetValue);
+            //Set default value, unless the register runs past the end of the buffer
+            if (reg.AddressOffset + 4u <= _currentBytes.Length) WriteU32(_currentBytes, reg.AddressOffset, reg.ResetValue);
             if (ReservedReg.Equals(reg.Name, StringComparison.OrdinalIgnoreCase)) continue;
 
             var fieldGrid = new Grid();
@@ -341,11 +341,13 @@ public partial class OptionBytes : UserControl
         {
             // Merges into the file the Memory getter builds around the live buffer. The third
             // argument is passed through as given.
-            IntelHex.MergeFile(dialog.FileName, Memory, 16);
+            try { IntelHex.MergeFile(dialog.FileName, Memory, 16); }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
         else if (Raw.IsFileSupported(dialog.FileName))
         {
-            Raw.WriteFile(dialog.FileName, Memory, true, 0xFF);
+            try { Raw.WriteFile(dialog.FileName, Memory, true, 0xFF); }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
     }
 
@@ -356,11 +358,13 @@ public partial class OptionBytes : UserControl
 
         if (IntelHex.IsFileSupported(dialog.FileName))
         {
-            IntelHex.WriteFile(dialog.FileName, Memory, 16);
+            try { IntelHex.WriteFile(dialog.FileName, Memory, 16); }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
         else if (Raw.IsFileSupported(dialog.FileName))
         {
-            Raw.WriteFile(dialog.FileName, Memory, true, 0xFF);
+            try { Raw.WriteFile(dialog.FileName, Memory, true, 0xFF); }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
     }
 
@@ -371,11 +375,13 @@ public partial class OptionBytes : UserControl
 
         if (IntelHex.IsFileSupported(dialog.FileName))
         {
-            Memory = IntelHex.ReadFile(dialog.FileName);
+            try { Memory = IntelHex.ReadFile(dialog.FileName); }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
         else if (Raw.IsFileSupported(dialog.FileName))
         {
-            Memory = Raw.ReadFile(dialog.FileName, 0);
+            try { Memory = Raw.ReadFile(dialog.FileName, 0); }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
     }
 
@@ -427,12 +433,19 @@ public partial class OptionBytes : UserControl
         if (ViewMode!.SetProgrammer())
         {
             var obBytes = new byte[ViewMode.McuInfo.OBSize];
-            await ViewMode.Programmer!.ReadAsync(ViewMode.McuInfo.OBAddr, obBytes, 0, obBytes.Length);
+            // A failed read has logged its error; there is nothing to compare.
+            if (!await ViewMode.Programmer!.ReadAsync(ViewMode.McuInfo.OBAddr, obBytes, 0, obBytes.Length))
+            {
+                IsEnabled = true;
+                return;
+            }
             ViewMode.AddLog?.Invoke(
                 string.Join(" ", obBytes.Select(x => x.ToString("X2"))),
                 LogBox.Level.Information, true);
             foreach (var comboBox in ComboBoxeList)
             {
+                // A field with no option chosen has nothing to compare.
+                if (comboBox.SelectedValue is null) continue;
                 GetComboBoxValue(comboBox, out var offset, out var mask, out var value);
                 // Only the bits of each shown field are compared. Reserved registers and bits
                 // outside any field are ignored.

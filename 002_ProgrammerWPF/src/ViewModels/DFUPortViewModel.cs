@@ -8,7 +8,7 @@ using LibUsbDotNet.LibUsb;
 
 namespace ProgrammerWPF.ViewModels
 {
-    public class UsbDfuDeviceHelper 
+    public record UsbDfuDeviceHelper 
     { 
         public LibUsbDotNet.Info.LocationId locationId { get; set; } 
         public override string ToString() => $"[USB{locationId}] {DeviceName}";

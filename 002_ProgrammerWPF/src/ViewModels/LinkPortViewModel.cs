@@ -8,7 +8,7 @@ using LibUsbDotNet.LibUsb;
 
 namespace ProgrammerWPF.ViewModels
 {
-    public class UsbLinkDeviceHelper 
+    public record UsbLinkDeviceHelper 
     { 
         public LibUsbDotNet.Info.LocationId locationId { get; set; }
         public override string ToString() => $"[USB{locationId}] {DeviceName}";

@@ -12,7 +12,7 @@ namespace ProgrammerWPF.ViewModels
     /// One attached programmer, identified by its USB location so two identical units can be told
     /// apart in the list.
     /// </summary>
-    public class OfflineDeviceHelper
+    public record OfflineDeviceHelper
     {
         public LocationId locationId { get; set; }
 
