@@ -33,7 +33,7 @@ namespace CubeProgrammer.Tests
             Assert.True(programmer.Disconnect());
 
             var data = Helpers.Pattern(0x300, 6);
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08004000, data, 0, data.Length, EraseMode.Chip, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08004000, data, 0, data.Length, EraseMode.Chip, ProgramMode.Page, VerifyMode.Auto));
             Assert.Equal(data, await Helpers.Read(programmer, 0x08004000, data.Length));
         }
 
@@ -42,8 +42,8 @@ namespace CubeProgrammer.Tests
         {
             var programmer = NewProgrammer();
             var data = Helpers.Pattern(0x100, 7);
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, null, 0, 0x10000, EraseMode.Chip, ProgramMode.None, VerifyMode.None));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, null, 0, 0x10000, EraseMode.Chip, ProgramMode.None, VerifyMode.None));
             Assert.All(await Helpers.Read(programmer, 0x08000000, 0x10000), b => Assert.Equal(0xFF, b));
         }
 

@@ -39,7 +39,7 @@ namespace CubeProgrammer.Tests
         {
             var programmer = NewProgrammer();
             var segments = FlashAndOptionBytes();
-            Assert.True(await programmer.ProgramMultiReginAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramMultiRegionAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.True(probe.Compares > 0);
             Assert.False(programmer.IsConnected);
             foreach (var segment in segments)
@@ -51,7 +51,7 @@ namespace CubeProgrammer.Tests
         {
             var programmer = NewProgrammer();
             var bytes = Helpers.Pattern(0x10, 8);
-            Assert.True(await programmer.ProgramSingleReginAsync(mcu.OBAddr, bytes, 0, bytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null));
+            Assert.True(await programmer.ProgramSingleRegionAsync(mcu.OBAddr, bytes, 0, bytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null));
             Assert.Equal(bytes, await Helpers.Read(programmer, mcu.OBAddr, bytes.Length));
         }
 
@@ -59,8 +59,8 @@ namespace CubeProgrammer.Tests
         public async Task EraseChipLeavesTheFlashBlank()
         {
             var programmer = NewProgrammer();
-            Assert.True(await programmer.ProgramMultiReginAsync(FlashAndOptionBytes(), EraseMode.None, ProgramMode.Page, VerifyMode.None));
-            Assert.True(await programmer.ProgramSingleReginAsync(mcu.FlashAddr, null, 0, (int)mcu.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None));
+            Assert.True(await programmer.ProgramMultiRegionAsync(FlashAndOptionBytes(), EraseMode.None, ProgramMode.Page, VerifyMode.None));
+            Assert.True(await programmer.ProgramSingleRegionAsync(mcu.FlashAddr, null, 0, (int)mcu.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None));
             Assert.All(Enumerable.Range(0, (int)mcu.FlashSize), i => Assert.Equal(0xFF, probe[mcu.FlashAddr + (uint)i]));
             Assert.Equal(2, probe[mcu.OBAddr]);
         }
@@ -70,10 +70,10 @@ namespace CubeProgrammer.Tests
         {
             var programmer = NewProgrammer();
             var data = Helpers.Pattern(0x80, 3);
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             data[0x25] ^= 0xFF;
             data[0x40] ^= 0xFF;
-            Assert.False(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.None, VerifyMode.Auto));
+            Assert.False(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.None, VerifyMode.Auto));
             Assert.Contains("Error   : Verify at 0x08000025", log);
         }
 
@@ -92,7 +92,7 @@ namespace CubeProgrammer.Tests
             var programmer = NewProgrammer();
             var data = Helpers.Pattern(0x20, 4);
             // RAM has no flash algorithm, so the probe refuses to program it
-            Assert.False(await programmer.ProgramSingleReginAsync(mcu.RamAddr, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
+            Assert.False(await programmer.ProgramSingleRegionAsync(mcu.RamAddr, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
             Assert.Contains("ERROR_ALGO_DL(0x08)", log);
             Assert.Contains(log, l => l.StartsWith("Error   : Program"));
         }
@@ -103,9 +103,9 @@ namespace CubeProgrammer.Tests
             var programmer = NewProgrammer();
             var data = Helpers.Pattern(0x80, 9);
             probe.RefuseAlgorithm = true;
-            Assert.False(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.False(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             probe.RefuseAlgorithm = false;
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
         }
 
         [Fact]
@@ -113,13 +113,13 @@ namespace CubeProgrammer.Tests
         {
             var programmer = NewProgrammer(ToolChain.PYProgrammer);
             var segments = FlashAndOptionBytes();
-            Assert.True(await programmer.ProgramMultiReginAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramMultiRegionAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.Equal(new[] { "Step 1/2", "Step 1/2 done", "Step 2/2", "Step 2/2 done" }, log.Where(l => l.StartsWith("Step")));
             Assert.Equal(segments[1].DataList, Enumerable.Range(0, 0x10).Select(i => probe[mcu.OBAddr + (uint)i]));
 
             log.Clear();
             var data = Helpers.Pattern(0x40, 5);
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08002000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08002000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.Equal("Step 1/1", log.First(l => l.StartsWith("Step")));
         }
     }

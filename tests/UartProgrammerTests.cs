@@ -46,7 +46,7 @@ namespace CubeProgrammer.Tests
             var bootloader = new UartBootloader(mcu, eraseCommand);
             var programmer = NewProgrammer(bootloader);
             var segments = TwoSegments();
-            Assert.True(await programmer.ProgramMultiReginAsync(segments, erase, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramMultiRegionAsync(segments, erase, ProgramMode.Page, VerifyMode.Auto));
             foreach (var segment in segments)
                 Assert.Equal(segment.DataList, await Helpers.Read(programmer, segment.StartAddress, segment.DataList.Count));
             // the page written to 0x08000800 was padded with 0xFF
@@ -61,19 +61,19 @@ namespace CubeProgrammer.Tests
             var bootloader = new UartBootloader(mcu, eraseCommand);
             var programmer = NewProgrammer(bootloader);
             var data = Helpers.Pattern(0x2000, 3);
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
 
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000880, null, 0, 0x900, EraseMode.Page, ProgramMode.None, VerifyMode.None));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000880, null, 0, 0x900, EraseMode.Page, ProgramMode.None, VerifyMode.None));
             AssertBlank(bootloader, 0x08000880, 0x900);
             Assert.Equal(data[0x87F], bootloader[0x0800087F]);
             Assert.Equal(data[0x1180], bootloader[0x08001180]);
 
-            Assert.True(await programmer.ProgramSingleReginAsync(mcu.FlashAddr, null, 0, (int)mcu.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None));
+            Assert.True(await programmer.ProgramSingleRegionAsync(mcu.FlashAddr, null, 0, (int)mcu.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None));
             AssertBlank(bootloader, mcu.FlashAddr, (int)mcu.FlashSize);
 
             if (eraseCommand == ExtendedErase)
             {
-                Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
+                Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
                 Assert.True(programmer.Connect());
                 Assert.True(programmer.EraseBank(0));
                 // -1 is the whole-chip form
@@ -81,8 +81,8 @@ namespace CubeProgrammer.Tests
                 programmer.Disconnect();
                 AssertBlank(bootloader, mcu.FlashAddr, (int)mcu.FlashSize);
 
-                Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
-                Assert.True(await programmer.ProgramSingleReginAsync(0x08000880, null, 0, 0x90, EraseMode.Bank, ProgramMode.None, VerifyMode.None));
+                Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.Page, VerifyMode.None));
+                Assert.True(await programmer.ProgramSingleRegionAsync(0x08000880, null, 0, 0x90, EraseMode.Bank, ProgramMode.None, VerifyMode.None));
                 AssertBlank(bootloader, mcu.FlashAddr, (int)mcu.FlashSize);
             }
         }
@@ -92,10 +92,10 @@ namespace CubeProgrammer.Tests
         {
             var programmer = NewProgrammer(new UartBootloader(mcu));
             var data = Helpers.Pattern(0x200, 4);
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             data[0x123] ^= 0xFF;
             data[0x1F0] ^= 0xFF;
-            Assert.False(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.None, VerifyMode.Auto));
+            Assert.False(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.None, ProgramMode.None, VerifyMode.Auto));
             Assert.Contains("Error   : Verify at 0x08000123", log);
         }
 
@@ -105,7 +105,7 @@ namespace CubeProgrammer.Tests
             var programmer = NewProgrammer(new UartBootloader(mcu));
             var bytes = Helpers.Pattern((int)mcu.OBSize, 8);
             // as the Option Bytes page's Apply and Read buttons call it
-            Assert.True(await programmer.ProgramSingleReginAsync(mcu.OBAddr, bytes, 0, bytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null));
+            Assert.True(await programmer.ProgramSingleRegionAsync(mcu.OBAddr, bytes, 0, bytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null));
             Assert.Equal(bytes, await Helpers.Read(programmer, mcu.OBAddr, bytes.Length));
         }
 
@@ -114,7 +114,7 @@ namespace CubeProgrammer.Tests
         {
             var bootloader = new UartBootloader(mcu);
             var programmer = NewProgrammer(bootloader, runToApp: true);
-            Assert.True(await programmer.ProgramMultiReginAsync(TwoSegments(), EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramMultiRegionAsync(TwoSegments(), EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.Equal(0x08000400u, bootloader.GoAddress);
         }
 
@@ -123,11 +123,11 @@ namespace CubeProgrammer.Tests
         {
             var bootloader = new UartBootloader(mcu, readProtected: true);
             var segments = TwoSegments();
-            Assert.False(await NewProgrammer(bootloader).ProgramMultiReginAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.False(await NewProgrammer(bootloader).ProgramMultiRegionAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.True(bootloader.ReadProtected);
 
             var programmer = NewProgrammer(bootloader, autoRemoveRDP: true);
-            Assert.True(await programmer.ProgramMultiReginAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramMultiRegionAsync(segments, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.False(bootloader.ReadProtected);
             Assert.Equal(segments[1].DataList, await Helpers.Read(programmer, 0x08000400, 0x100));
         }
@@ -141,7 +141,7 @@ namespace CubeProgrammer.Tests
             programmer.SetProgrammer(ToolChain.Uart, new UartProgrammerArgs { Port = bootloader, MCUInfo = mcu });
             Assert.False(programmer.IsConnected);
             var data = Helpers.Pattern(0x80, 9);
-            Assert.True(await programmer.ProgramSingleReginAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
+            Assert.True(await programmer.ProgramSingleRegionAsync(0x08000000, data, 0, data.Length, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto));
             Assert.Equal(data[0], bootloader[0x08000000]);
         }
 

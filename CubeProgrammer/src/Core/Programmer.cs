@@ -637,7 +637,7 @@ namespace CubeProgrammer.Core
         /// <param name="verify">校验方式</param>
         /// <param name="action">委托</param>
         /// <returns></returns>
-        public Task<bool> ProgramSingleReginAsync(uint address, byte[] buffer, int offset,
+        public Task<bool> ProgramSingleRegionAsync(uint address, byte[] buffer, int offset,
             int count, EraseMode erase, ProgramMode program, VerifyMode verify, Action<Programmer> action = null)
         {
             return Task.Run(() =>
@@ -696,7 +696,7 @@ namespace CubeProgrammer.Core
         /// <param name="program">下载方式</param>
         /// <param name="verify">校验方式</param>
         /// <returns></returns>
-        public Task<bool> ProgramMultiReginAsync(IEnumerable<Segment> segments, EraseMode erase,
+        public Task<bool> ProgramMultiRegionAsync(IEnumerable<Segment> segments, EraseMode erase,
             ProgramMode program, VerifyMode verify)
         {
             return Task.Run(() =>
@@ -882,7 +882,7 @@ namespace CubeProgrammer.Core
             // Success only when Verify returned the end address. Example: 0x08000000 with count
             // 0x400 must return 0x08000400. uint plus int is computed as long here, so the sum
             // cannot wrap.
-            if (err_add == address + (unchecked(count)))
+            if (err_add == address + count)
             {
                 // 信息日志：成功
                 Info?.Invoke(this, $"{MethodSuccessString}Verify {programDataHelper}");

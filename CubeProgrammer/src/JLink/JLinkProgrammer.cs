@@ -89,8 +89,7 @@ namespace CubeProgrammer.JLink
         public bool EraseSector(UInt32 startaddr, UInt32 size)
         {
             // Erased flash reads as 0xFF, so the sector is cleared by writing size bytes of 0xFF.
-            byte[] data = new byte[size];
-            data = Enumerable.Repeat((byte)0xff, data.Length).ToArray();
+            byte[] data = Enumerable.Repeat((byte)0xff, (int)size).ToArray();
             return Write(startaddr, data, 0, (int)size);
         }
 

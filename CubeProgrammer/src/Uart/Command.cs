@@ -16,7 +16,7 @@ namespace CubeProgrammer.Uart
 
         WriteMemory  = UartCommand.WriteMemory,
         ExtendedWriteMemory = UartCommand.ExtendedWriteMemory,
-        Erase        = 0x43,
+        Erase        = UartCommand.Erase,
         ExtendedErase= UartCommand.ExtendedErase,
 
         WriteProtect = UartCommand.WriteProtect,

@@ -30,7 +30,7 @@ namespace CubeProgrammer.Uart
         protected bool WaitAck()
         {
             byte[] buffer = new byte[1];
-            if (Read(buffer, 0, 1) && buffer[0] == 0X79)
+            if (Read(buffer, 0, 1) && buffer[0] == (byte)UartRespond.ACK)
             {
                 return true;
             }

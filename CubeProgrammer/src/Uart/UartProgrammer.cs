@@ -254,11 +254,11 @@ namespace CubeProgrammer.Uart
                 addr_start /= MCUInfo.PageSize;
                 addr_end /= MCUInfo.PageSize;
 
-                byte[] param = new byte[(addr_end - (uint)addr_start) * 2];
-                for (uint idx = (uint)addr_start; idx < addr_end; idx++)
+                byte[] param = new byte[(addr_end - addr_start) * 2];
+                for (uint idx = addr_start; idx < addr_end; idx++)
                 {
-                    param[(idx - (uint)addr_start) * 2] = Utils.HIBYTE((ushort)idx);
-                    param[(idx - (uint)addr_start) * 2 + 1] = Utils.LOBYTE((ushort)idx);
+                    param[(idx - addr_start) * 2] = Utils.HIBYTE((ushort)idx);
+                    param[(idx - addr_start) * 2 + 1] = Utils.LOBYTE((ushort)idx);
                 }
 
                 uint offset = 0;
@@ -475,7 +475,7 @@ namespace CubeProgrammer.Uart
 
             // 0x7F lets the bootloader detect the baud rate; it answers 0x79 (ACK) or 0x1F (NACK),
             // and either means the link is up.
-            param[0] = 0x7f;
+            param[0] = (byte)UartCommand.Request;
             // A short timeout is used only for the sync byte attempts; the default is restored
             // once an answer arrives.
             Port.ReadTimeout = UartProgrammerArgs.ConnectTimeout;
@@ -485,7 +485,7 @@ namespace CubeProgrammer.Uart
 				{
                     if(this.Read(param, 1, 1))
 			        {
-                        if(param[1] == 0X79 || param[1] == 0X1F)
+                        if(param[1] == (byte)UartRespond.ACK || param[1] == (byte)UartRespond.NACK)
 				        {
                             Port.ReadTimeout = Port.DefaultReadTimeout;
                             if (CMD_Get(out byte version, out byte[] commands))

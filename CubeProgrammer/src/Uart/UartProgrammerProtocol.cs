@@ -31,10 +31,10 @@ namespace CubeProgrammer.Uart
             return false;
         }
 
-        public bool CMD_GetID(out ushort proudctid)
+        public bool CMD_GetID(out ushort productid)
         {
             byte[] buffer = new byte[1];
-            proudctid = 0;
+            productid = 0;
 
             if (SendCommandID(UartCommand.GetID) && Read(buffer, 0, 1))
             {
@@ -42,7 +42,7 @@ namespace CubeProgrammer.Uart
                 buffer = new byte[buffer[0] + 1];
                 if (Read(buffer, 0, buffer.Length) && WaitAck())
                 {
-                    proudctid = Utils.MAKEWORD(buffer[1],buffer[0]);
+                    productid = Utils.MAKEWORD(buffer[1],buffer[0]);
                     return true;
                 }
             }

@@ -131,7 +131,7 @@ namespace ProgrammerWPF.UserControls
                 {
                     if (ViewMode.SetProgrammer())
                     {
-                        await ViewMode.Programmer!.ProgramMultiReginAsync(mem.SegmentList, eraseMode, programMode, verifyMode);
+                        await ViewMode.Programmer!.ProgramMultiRegionAsync(mem.SegmentList, eraseMode, programMode, verifyMode);
                     }
                 }
             }

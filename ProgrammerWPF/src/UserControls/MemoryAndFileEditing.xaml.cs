@@ -67,7 +67,7 @@ namespace ProgrammerWPF.UserControls
             Memory mem = MemoryTabResourceList[CurrentIndex].Data;
             if (ViewMode.SetProgrammer() == true)
             {
-                await ViewMode.Programmer.ProgramMultiReginAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto);
+                await ViewMode.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto);
             }
             EnableControl();
         }
@@ -78,7 +78,7 @@ namespace ProgrammerWPF.UserControls
             if (ViewMode.SetProgrammer() == true)
             {
                 // Erases the entire flash range reported by McuInfo, with no data buffer.
-                await ViewMode.Programmer.ProgramSingleReginAsync(ViewMode.McuInfo.FlashAddr, null, 0, (int)ViewMode.McuInfo.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None);
+                await ViewMode.Programmer.ProgramSingleRegionAsync(ViewMode.McuInfo.FlashAddr, null, 0, (int)ViewMode.McuInfo.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None);
             }
             EnableControl();
         }
@@ -91,7 +91,7 @@ namespace ProgrammerWPF.UserControls
             {
                 // Erases only the sectors covered by the tab's segments, without programming or
                 // verifying.
-                await ViewMode.Programmer.ProgramMultiReginAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.None, VerifyMode.None);
+                await ViewMode.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.None, VerifyMode.None);
             }
             EnableControl();
         }
@@ -103,7 +103,7 @@ namespace ProgrammerWPF.UserControls
             if (ViewMode.SetProgrammer() == true)
             {
                 // Compares the tab's segments against the device without erasing or programming.
-                await ViewMode.Programmer.ProgramMultiReginAsync(mem.SegmentList, EraseMode.None, ProgramMode.None, VerifyMode.Auto);
+                await ViewMode.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.None, ProgramMode.None, VerifyMode.Auto);
             }
             EnableControl();
         }

@@ -392,7 +392,7 @@ public partial class OptionBytes : UserControl
         {
             // The whole buffer is programmed with erase and without verification. The Verify
             // button does the comparison separately.
-            await ViewMode.Programmer!.ProgramSingleReginAsync(ViewMode.McuInfo.OBAddr, _currentBytes, 0,
+            await ViewMode.Programmer!.ProgramSingleRegionAsync(ViewMode.McuInfo.OBAddr, _currentBytes, 0,
                 _currentBytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null);
         }
 
