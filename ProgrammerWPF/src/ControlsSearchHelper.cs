@@ -17,7 +17,7 @@ namespace ProgrammerWPF
             {
                 if (parent is T parentobj && (parentobj.Name == name | string.IsNullOrEmpty(name)))
                 {
-                    return (T)parent;
+                    return parentobj;
                 }
                 parent = VisualTreeHelper.GetParent(parent);
             }
@@ -36,9 +36,9 @@ namespace ProgrammerWPF
             for (int i = 0; i <= childCount - 1; i++)
             {
                 child = VisualTreeHelper.GetChild(obj, i);
-                if (child is T obj1 && obj1.Name == name | string.IsNullOrEmpty(name))
+                if (child is T element && element.Name == name | string.IsNullOrEmpty(name))
                 {
-                    return (T)child;
+                    return element;
                 }
                 else
                 {

@@ -27,7 +27,7 @@ namespace ProgrammerWPF
     /// </summary>
     public partial class MainWindow : Window
     {
-        private readonly CubeProgrammerViewModel ViewMode;
+        private readonly CubeProgrammerViewModel ViewModel;
 
         public MainWindow()
         {
@@ -37,15 +37,15 @@ namespace ProgrammerWPF
 
             // The view model must exist before the delegates below and Subscribe, which reach
             // through it to Programmer.
-            ViewMode = new();
-            // 由VideModel调用发送 ProgrammerArgs变量
-            ViewMode.GetProgrammerArgs = this.GetProgrammerArgs;
+            ViewModel = new();
+            // 由ViewModel调用发送 ProgrammerArgs变量
+            ViewModel.GetProgrammerArgs = this.GetProgrammerArgs;
 
-            // VIewMode 记录过程，同步到窗口
-            ViewMode.AddLog = LogControl.AddLog;
+            // ViewModel 记录过程，同步到窗口
+            ViewModel.AddLog = LogControl.AddLog;
 
             // 通用：该Window
-            DataContext = ViewMode;
+            DataContext = ViewModel;
 
             // 一些事件的添加
             Subscribe();
@@ -61,7 +61,7 @@ namespace ProgrammerWPF
         private ResourceDictionary LangRd;
 
         // Hook 获取系统控制信息，设备更改则发出更新
-        private IntPtr DeveiceChanged(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr DeviceChanged(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             // wParam is not inspected, so every device-change notification triggers a full rescan
             // of all connection pages.
@@ -90,7 +90,7 @@ namespace ProgrammerWPF
             // 消息源
             HwndSource? source = PresentationSource.FromVisual(this) as HwndSource;
             // 钩子函数
-            source?.AddHook(DeveiceChanged);
+            source?.AddHook(DeviceChanged);
             return;
 
         }
@@ -103,29 +103,29 @@ namespace ProgrammerWPF
             // A new MCU only refreshes the option-bytes page here.
             SearchBox.MCUChanged += (s, e) => { OBPage.MCUChanged(); };
 
-            ViewMode.Programmer.Append += (sender, e) =>
+            ViewModel.Programmer.Append += (sender, e) =>
             {
                 LogControl.AddLog(e, LogBox.Level.Append, false);
             };
-            ViewMode.Programmer.Info += (sender, e) =>
+            ViewModel.Programmer.Info += (sender, e) =>
             {
                 LogControl.AddLog(e, LogBox.Level.Information);
             };
-            ViewMode.Programmer.Warning += (sender, e) =>
+            ViewModel.Programmer.Warning += (sender, e) =>
             {
                 LogControl.AddLog(e, LogBox.Level.Warning);
             };
-            ViewMode.Programmer.Error += (sender, e) =>
+            ViewModel.Programmer.Error += (sender, e) =>
             {
                 LogControl.AddLog(e, LogBox.Level.Error);
             };
             // 进度条跟随编程器的进度值与阶段（事件来自后台线程）
-            ViewMode.Programmer.PropertyChanged += (sender, e) =>
+            ViewModel.Programmer.PropertyChanged += (sender, e) =>
             {
                 Dispatcher.Invoke(() =>
                 {
-                    ProgressControl.ProgressValue = ViewMode.Programmer.ProgressValue;
-                    ProgressControl.StatusTextBlock.Text = ViewMode.Programmer.ProgressStatus;
+                    ProgressControl.ProgressValue = ViewModel.Programmer.ProgressValue;
+                    ProgressControl.StatusTextBlock.Text = ViewModel.Programmer.ProgressStatus;
                 });
             };
         }
@@ -139,44 +139,44 @@ namespace ProgrammerWPF
         /// </summary>
         private ProgrammerArgs? GetProgrammerArgs()
         {
-            ToolChain ToolChain = (ToolChain)ToolTabControl.SelectedIndex;
+            ToolChain toolChain = (ToolChain)ToolTabControl.SelectedIndex;
             ProgrammerArgs programmerArgs;
-            switch (ToolChain)
+            switch (toolChain)
             {
                 case ToolChain.BriviTo:
                     {
                         var args = LinkConfiguration.GetProgrammerArgs();
-                        args.MCUInfo = ViewMode.McuInfo;
+                        args.MCUInfo = ViewModel.McuInfo;
                         programmerArgs = args;
                         break;
                     }
                 case ToolChain.Uart:
                     {
                         var args = UartConfiguration.GetProgrammerArgs();
-                        args.MCUInfo = ViewMode.McuInfo;
+                        args.MCUInfo = ViewModel.McuInfo;
                         programmerArgs = args;
                         break;
                     }
                 case ToolChain.USB:
                     {
                         var args = USBConfiguration.GetProgrammerArgs();
-                        args.MCUInfo = ViewMode.McuInfo;
+                        args.MCUInfo = ViewModel.McuInfo;
                         programmerArgs = args;
                         break;
                     }
                 case ToolChain.PYProgrammer:
                     {
                         var args = ProgrammerConfiguration.GetProgrammerArgs();
-                        args.MCUInfo = ViewMode.McuInfo;
+                        args.MCUInfo = ViewModel.McuInfo;
                         programmerArgs = args;
                         break;
                     }
                 case ToolChain.JLink:
                     {
                         var args = JLinkConfiguration.GetProgrammerArgs();
-                        args.Name = ViewMode.McuInfo.Name;
-                        args.FlashStart = ViewMode.McuInfo.FlashAddr;
-                        args.FlashEnd = ViewMode.McuInfo.FlashAddr + ViewMode.McuInfo.FlashSize;
+                        args.Name = ViewModel.McuInfo.Name;
+                        args.FlashStart = ViewModel.McuInfo.FlashAddr;
+                        args.FlashEnd = ViewModel.McuInfo.FlashAddr + ViewModel.McuInfo.FlashSize;
                         programmerArgs = args;
                         break;
                     }
@@ -188,7 +188,7 @@ namespace ProgrammerWPF
 
             // Asking for the arguments also configures the programmer, so it switches the active
             // tool chain as a side effect.
-            ViewMode.Programmer.SetProgrammer(ToolChain, programmerArgs);
+            ViewModel.Programmer.SetProgrammer(toolChain, programmerArgs);
             return programmerArgs;
         }
         #endregion
@@ -200,19 +200,19 @@ namespace ProgrammerWPF
         // 连接Button
         private void ConnectButton_Click(object sender, RoutedEventArgs e)
         {
-            if (ViewMode.Programmer.IsConnected) // 如果已经连接:则断开
+            if (ViewModel.Programmer.IsConnected) // 如果已经连接:则断开
             {
 
-                ViewMode.Programmer.Disconnect();
+                ViewModel.Programmer.Disconnect();
 
             }
             else // 尝试连接
             {
                 // SetProgrammer returns false when there is no MCU or no arguments, and then no
                 // connection is attempted.
-                if (ViewMode.SetProgrammer())
+                if (ViewModel.SetProgrammer())
                 {
-                    ViewMode.Programmer.Connect();
+                    ViewModel.Programmer.Connect();
                 }
             }
         }

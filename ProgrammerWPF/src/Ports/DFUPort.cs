@@ -39,18 +39,18 @@ namespace ProgrammerWPF.Ports
             {
                 // Sends the whole packets first, then one padded packet. For a count of 100, 64
                 // bytes go out, then 36 data bytes plus 28 copies of the last byte.
-                var tmp = new byte[PackSize];
-                int num = count - (count % PackSize);
-                if (base.Write(buffer, offset, num))
+                var lastPacket = new byte[PackSize];
+                int fullPacketBytes = count - (count % PackSize);
+                if (base.Write(buffer, offset, fullPacketBytes))
                 {
                     // The padding is filled with the last byte first. The copy below then
                     // overwrites its front with the remaining data.
                     for(int i = 0; i < PackSize; i++)
                     {
-                        tmp[i] = buffer[offset + count - 1];
+                        lastPacket[i] = buffer[offset + count - 1];
                     }
-                    Array.Copy(buffer, offset + num, tmp, 0, count % PackSize);
-                    return base.Write(tmp, 0, PackSize);
+                    Array.Copy(buffer, offset + fullPacketBytes, lastPacket, 0, count % PackSize);
+                    return base.Write(lastPacket, 0, PackSize);
                 }
             }
             return false;
@@ -62,11 +62,11 @@ namespace ProgrammerWPF.Ports
             // Read. On failure it returns false and keeps what is buffered.
             while(RingBuffer.Used < count)
             {
-                var tmp = new byte[PackSize];
-                if (!base.Read(tmp, 0, PackSize)) {
+                var packet = new byte[PackSize];
+                if (!base.Read(packet, 0, PackSize)) {
                     return false;
                 }
-                RingBuffer.Write(tmp, 0, tmp.Length, false);
+                RingBuffer.Write(packet, 0, packet.Length, false);
             }
 
             RingBuffer.Read(buffer, offset, count);

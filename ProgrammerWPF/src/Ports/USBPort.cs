@@ -13,7 +13,7 @@ namespace ProgrammerWPF.Ports
         /// One libusb context shared by every USBPort instance; it is never disposed here.
         /// </summary>
         public static readonly UsbContext UsbContext = new UsbContext();
-        public const int ReadBufferSizze = 4096;
+        public const int ReadBufferSize = 4096;
         protected IUsbDevice? usbDevice;
         protected UsbEndpointReader? Reader;
         protected UsbEndpointWriter? Writer;
@@ -78,7 +78,7 @@ namespace ProgrammerWPF.Ports
                     if (endpoint.EndpointAddress > 0x80)
                     {
                         // IN Pipe
-                        Reader ??= usbDevice.OpenEndpointReader((ReadEndpointID)endpoint.EndpointAddress, ReadBufferSizze);
+                        Reader ??= usbDevice.OpenEndpointReader((ReadEndpointID)endpoint.EndpointAddress, ReadBufferSize);
                     }
                     else
                     {

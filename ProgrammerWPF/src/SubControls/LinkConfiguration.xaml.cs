@@ -37,9 +37,9 @@ namespace ProgrammerWPF.SubControls
         /// </summary>
         private Ports.USBPort GetPort()
         {
-            var viewModel = PortComboBox.SelectedItem as UsbLinkDeviceHelper;
-            if (viewModel != null)
-                return new Ports.USBPort(viewModel.locationId);
+            var device = PortComboBox.SelectedItem as UsbLinkDeviceHelper;
+            if (device != null)
+                return new Ports.USBPort(device.locationId);
             return null;
         }
 
@@ -54,7 +54,7 @@ namespace ProgrammerWPF.SubControls
                 Port = GetPort(),
                 DapSwjClk = ViewModel.SelectSpeed.Speed,
                 IsTargetReboot = ViewModel.IsTargetReboot,
-                VccOffDelay = (ushort)(10000),
+                VccOffDelay = 10000,
                 VccOnDelay = ViewModel.VccOnDelay,
             };
         }

@@ -36,9 +36,9 @@ namespace ProgrammerWPF.SubControls
         /// </summary>
         private Ports.USBPort GetPort()
         {
-            var viewModel = PortComboBox.SelectedItem as OfflineDeviceHelper;
-            if (viewModel != null)
-                return new Ports.USBPort(viewModel.locationId);
+            var device = PortComboBox.SelectedItem as OfflineDeviceHelper;
+            if (device != null)
+                return new Ports.USBPort(device.locationId);
             return null;
         }
 

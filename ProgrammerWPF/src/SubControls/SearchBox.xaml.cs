@@ -100,8 +100,8 @@ namespace ProgrammerWPF.SubControls
             if (ItemsSource == null) return;
 
             SearchComboBox.SelectedIndex = -1;
-            var serchText = SearchComboBox.Text.ToLower();
-            var items = ItemsSource.Where(x => Match(x.ToLower(), serchText)).ToList();
+            var searchText = SearchComboBox.Text.ToLower();
+            var items = ItemsSource.Where(x => Match(x.ToLower(), searchText)).ToList();
             SearchComboBox.ItemsSource = items;
 
             if (ItemsSource.Contains(SearchComboBox.Text))

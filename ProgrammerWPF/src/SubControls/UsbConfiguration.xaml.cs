@@ -33,9 +33,9 @@ namespace ProgrammerWPF.SubControls
         /// </summary>
         private IPort? GetPort()
         {
-            var viewModel = PortComboBox.SelectedItem as UsbDfuDeviceHelper;
-            if (viewModel != null)
-                return new DFUPort(viewModel.locationId);
+            var device = PortComboBox.SelectedItem as UsbDfuDeviceHelper;
+            if (device != null)
+                return new DFUPort(device.locationId);
             return null;
         }
 

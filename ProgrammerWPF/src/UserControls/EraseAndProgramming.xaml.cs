@@ -16,7 +16,7 @@ namespace ProgrammerWPF.UserControls
             InitializeComponent();
         }
 
-        CubeProgrammerViewModel? ViewMode => DataContext as CubeProgrammerViewModel;
+        CubeProgrammerViewModel? ViewModel => DataContext as CubeProgrammerViewModel;
 
         /// <summary>
         /// When no option is checked, Sector erase is re-checked and returned so the UI and the
@@ -127,11 +127,11 @@ namespace ProgrammerWPF.UserControls
             // failure skips straight to re-enabling.
             try
             {
-                if (ViewMode!.TryLoadMemory(FilePathTextBox.Text, startAddr, out var mem))
+                if (ViewModel!.TryLoadMemory(FilePathTextBox.Text, startAddr, out var mem))
                 {
-                    if (ViewMode.SetProgrammer())
+                    if (ViewModel.SetProgrammer())
                     {
-                        await ViewMode.Programmer!.ProgramMultiRegionAsync(mem.SegmentList, eraseMode, programMode, verifyMode);
+                        await ViewModel.Programmer!.ProgramMultiRegionAsync(mem.SegmentList, eraseMode, programMode, verifyMode);
                     }
                 }
             }

@@ -53,7 +53,7 @@ namespace ProgrammerWPF.UserControls
 
         #endregion
 
-        private CubeProgrammerViewModel ViewMode => DataContext as CubeProgrammerViewModel;
+        private CubeProgrammerViewModel ViewModel => DataContext as CubeProgrammerViewModel;
 
         #region OperationsEvent
 
@@ -65,9 +65,9 @@ namespace ProgrammerWPF.UserControls
         {
             DisableControl();
             Memory mem = MemoryTabResourceList[CurrentIndex].Data;
-            if (ViewMode.SetProgrammer() == true)
+            if (ViewModel.SetProgrammer() == true)
             {
-                await ViewMode.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto);
+                await ViewModel.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.Page, VerifyMode.Auto);
             }
             EnableControl();
         }
@@ -75,10 +75,10 @@ namespace ProgrammerWPF.UserControls
         async void EraseChip(object sender, EventArgs e)
         {
             DisableControl();
-            if (ViewMode.SetProgrammer() == true)
+            if (ViewModel.SetProgrammer() == true)
             {
                 // Erases the entire flash range reported by McuInfo, with no data buffer.
-                await ViewMode.Programmer.ProgramSingleRegionAsync(ViewMode.McuInfo.FlashAddr, null, 0, (int)ViewMode.McuInfo.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None);
+                await ViewModel.Programmer.ProgramSingleRegionAsync(ViewModel.McuInfo.FlashAddr, null, 0, (int)ViewModel.McuInfo.FlashSize, EraseMode.Chip, ProgramMode.None, VerifyMode.None);
             }
             EnableControl();
         }
@@ -87,11 +87,11 @@ namespace ProgrammerWPF.UserControls
         {
             DisableControl();
             Memory mem = MemoryTabResourceList[CurrentIndex].Data;
-            if (ViewMode.SetProgrammer() == true)
+            if (ViewModel.SetProgrammer() == true)
             {
                 // Erases only the sectors covered by the tab's segments, without programming or
                 // verifying.
-                await ViewMode.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.None, VerifyMode.None);
+                await ViewModel.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.Sector, ProgramMode.None, VerifyMode.None);
             }
             EnableControl();
         }
@@ -100,10 +100,10 @@ namespace ProgrammerWPF.UserControls
         {
             DisableControl();
             Memory mem = MemoryTabResourceList[CurrentIndex].Data;
-            if (ViewMode.SetProgrammer() == true)
+            if (ViewModel.SetProgrammer() == true)
             {
                 // Compares the tab's segments against the device without erasing or programming.
-                await ViewMode.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.None, ProgramMode.None, VerifyMode.Auto);
+                await ViewModel.Programmer.ProgramMultiRegionAsync(mem.SegmentList, EraseMode.None, ProgramMode.None, VerifyMode.Auto);
             }
             EnableControl();
         }
@@ -111,9 +111,9 @@ namespace ProgrammerWPF.UserControls
         async Task ReadMemory(uint addr, uint size)
         {
             byte[] buffer = new byte[size];
-            if (ViewMode.SetProgrammer() == true)
+            if (ViewModel.SetProgrammer() == true)
             {
-                if (await ViewMode.Programmer.ReadAsync(addr, buffer, 0, (int)size))
+                if (await ViewModel.Programmer.ReadAsync(addr, buffer, 0, (int)size))
                 {
                     Memory mem = new Memory();
                     mem.SegmentList.Add(new Segment(addr, buffer));
@@ -173,7 +173,7 @@ namespace ProgrammerWPF.UserControls
         async void ReadAll(object sender, EventArgs e)
         {
             DisableControl();
-            await ReadMemory(ViewMode.McuInfo.FlashAddr, ViewMode.McuInfo.FlashSize);
+            await ReadMemory(ViewModel.McuInfo.FlashAddr, ViewModel.McuInfo.FlashSize);
             EnableControl();
         }
 
@@ -284,7 +284,7 @@ namespace ProgrammerWPF.UserControls
         void LoadDataFile(string path)
         {
             var fi = new FileInfo(path);
-            if (ViewMode.TryLoadMemory(path, out Memory mem))
+            if (ViewModel.TryLoadMemory(path, out Memory mem))
             {
                 AddMemoryTab(fi.FullName, mem);
             }
@@ -292,7 +292,7 @@ namespace ProgrammerWPF.UserControls
 
         void MergeDataFile(string path)
         {
-            if (ViewMode.TryLoadMemory(path, out Memory mem))
+            if (ViewModel.TryLoadMemory(path, out Memory mem))
             {
                 // All calls TryAddSegment on each segment in order and stops at the first one that
                 // returns false. Segments added before that point stay merged.

@@ -22,22 +22,17 @@ namespace ProgrammerWPF.UserControls
             {
                 throw new ArgumentNullException("目标无" + dataGrid + "无法转换为DataGrid");
             }
-            DataGrid? currentDataGrid = dataGrid as DataGrid;
-            if (currentDataGrid == null)
-            {
-                throw new ArgumentNullException("目标无" + dataGrid + "无法转换为DataGrid");
-            }
             // An empty grid has nothing to select, so the method returns without changing focus.
-            if (currentDataGrid.Items == null || currentDataGrid.Items.Count < 1)
+            if (dataGrid.Items == null || dataGrid.Items.Count < 1)
             {
                 return;
             }
-            currentDataGrid.Focus();
-            currentDataGrid.SelectedItem = selectedItem;
+            dataGrid.Focus();
+            dataGrid.SelectedItem = selectedItem;
             // Columns[0] needs at least one column to exist; the grid generates its columns from
             // the bound data.
-            currentDataGrid.CurrentColumn = currentDataGrid.Columns[0];
-            currentDataGrid.ScrollIntoView(currentDataGrid.SelectedItem, currentDataGrid.CurrentColumn);
+            dataGrid.CurrentColumn = dataGrid.Columns[0];
+            dataGrid.ScrollIntoView(dataGrid.SelectedItem, dataGrid.CurrentColumn);
         }
     }
 }

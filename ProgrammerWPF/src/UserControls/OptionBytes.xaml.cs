@@ -20,7 +20,7 @@ public partial class OptionBytes : UserControl
     /// the buffer but get no dropdowns.
     /// </summary>
     private const string ReservedReg = "Reserved";
-    private readonly List<ComboBox> ComboBoxeList = new();
+    private readonly List<ComboBox> ComboBoxList = new();
     /// <summary>
     /// Image of the option-byte area at McuInfo.OBAddr, sized OBSize and filled with 0xFF before
     /// each register's reset value is written; every dropdown change edits it in place.
@@ -39,18 +39,18 @@ public partial class OptionBytes : UserControl
         InitializeComponent();
     }
 
-    private CubeProgrammerViewModel? ViewMode => DataContext as CubeProgrammerViewModel;
+    private CubeProgrammerViewModel? ViewModel => DataContext as CubeProgrammerViewModel;
 
     public Memory Memory
     {
         // The segment copies the live buffer, so DefaultMem keeps the bytes it was taken with.
-        get => new Memory { SegmentList = { new Segment(ViewMode!.McuInfo.OBAddr, _currentBytes) } };
+        get => new Memory { SegmentList = { new Segment(ViewModel!.McuInfo.OBAddr, _currentBytes) } };
 
         set
         {
             // Only the segment that starts exactly at the option-byte address is used; data at any
             // other address is rejected with a message.
-            var segment = value.SegmentList.FirstOrDefault(x => x.StartAddress == ViewMode!.McuInfo.OBAddr);
+            var segment = value.SegmentList.FirstOrDefault(x => x.StartAddress == ViewModel!.McuInfo.OBAddr);
             if (segment is null)
             {
                 MessageBox.Show("Address mismatch");
@@ -58,7 +58,7 @@ public partial class OptionBytes : UserControl
             }
 
             var buffer = segment.DataList.ToArray();
-            foreach (var comboBox in ComboBoxeList)
+            foreach (var comboBox in ComboBoxList)
             {
                 SetComboBoxFromBuffer(comboBox, buffer);
             }
@@ -69,7 +69,7 @@ public partial class OptionBytes : UserControl
     {
         // Little-endian: bytes 0x78,0x56,0x34,0x12 give 0x12345678. The caller must make sure
         // offset+3 is inside the buffer.
-        return (uint)(0 | buffer[offset] | buffer[offset + 1] << 8 | buffer[offset + 2] << 16 |
+        return (uint)(buffer[offset] | buffer[offset + 1] << 8 | buffer[offset + 2] << 16 |
                       buffer[offset + 3] << 24);
     }
 
@@ -179,12 +179,12 @@ public partial class OptionBytes : UserControl
         // Handlers are detached first so the old dropdowns stop writing into the buffer that gets
         // replaced below.
         RemoveOptionBytesView();
-        if (MCU.TryGetMap(ViewMode!.McuInfo.Name, Package.FlashArea.Ob, out var map))
+        if (MCU.TryGetMap(ViewModel!.McuInfo.Name, Package.FlashArea.Ob, out var map))
         {
             _memoryMap = map;
             _completion =
                 !_memoryMap.Registers.Register.Any(r => r.Fields is not null && r.Fields.Field.Any(f => f.Msb > 15));
-            _currentBytes = new byte[ViewMode.McuInfo.OBSize];
+            _currentBytes = new byte[ViewModel.McuInfo.OBSize];
             for (var i = 0; i < _currentBytes.Length; i++)
             {
                 _currentBytes[i] = 0xff;
@@ -214,8 +214,8 @@ public partial class OptionBytes : UserControl
     {
         StackPanel.Children.Clear();
         // Handlers are removed so that dropped dropdowns can no longer change _currentBytes.
-        ComboBoxeList.ForEach(c => { c.SelectionChanged -= Combobox_SelectionChanged; });
-        ComboBoxeList.Clear();
+        ComboBoxList.ForEach(c => { c.SelectionChanged -= Combobox_SelectionChanged; });
+        ComboBoxList.Clear();
     }
 
     private void GenOptionBytesView(MemoryMap map)
@@ -305,7 +305,7 @@ public partial class OptionBytes : UserControl
                 // leaves the box empty.
                 comboBox.SelectionChanged += Combobox_SelectionChanged;
                 comboBox.SelectedIndex = field.Options.OptionList.FindIndex(x => x.IsDefault);
-                ComboBoxeList.Add(comboBox);
+                ComboBoxList.Add(comboBox);
                 fieldGrid.Children.Add(comboBox);
                 Grid.SetRow(comboBox, fieldGrid.RowDefinitions.Count - 1);
                 Grid.SetColumn(comboBox, 2);
@@ -388,11 +388,11 @@ public partial class OptionBytes : UserControl
     private async void ApplyButton_Click(object sender, RoutedEventArgs e)
     {
         IsEnabled = false;
-        if (ViewMode!.SetProgrammer())
+        if (ViewModel!.SetProgrammer())
         {
             // The whole buffer is programmed with erase and without verification. The Verify
             // button does the comparison separately.
-            await ViewMode.Programmer!.ProgramSingleRegionAsync(ViewMode.McuInfo.OBAddr, _currentBytes, 0,
+            await ViewModel.Programmer!.ProgramSingleRegionAsync(ViewModel.McuInfo.OBAddr, _currentBytes, 0,
                 _currentBytes.Length, EraseMode.Auto, ProgramMode.Page, VerifyMode.None, null);
         }
 
@@ -402,17 +402,17 @@ public partial class OptionBytes : UserControl
     private async void ReadButton_Click(object sender, RoutedEventArgs e)
     {
         IsEnabled = false;
-        if (ViewMode!.SetProgrammer())
+        if (ViewModel!.SetProgrammer())
         {
             // The read fills _currentBytes directly. Assigning Memory afterwards then updates the
             // dropdowns from those bytes.
-            if (await ViewMode.Programmer!.ReadAsync(ViewMode.McuInfo.OBAddr, _currentBytes, 0, _currentBytes.Length))
+            if (await ViewModel.Programmer!.ReadAsync(ViewModel.McuInfo.OBAddr, _currentBytes, 0, _currentBytes.Length))
             {
                 var mem = new Memory();
-                ViewMode.AddLog?.Invoke(
+                ViewModel.AddLog?.Invoke(
                     string.Join(" ", _currentBytes.Select(x => x.ToString("X2"))),
                     LogBox.Level.Information, true);
-                mem.SegmentList.Add(new Segment(ViewMode.McuInfo.OBAddr, _currentBytes));
+                mem.SegmentList.Add(new Segment(ViewModel.McuInfo.OBAddr, _currentBytes));
                 Memory = mem;
             }
         }
@@ -430,19 +430,19 @@ public partial class OptionBytes : UserControl
     {
         var hasError = false;
         IsEnabled = false;
-        if (ViewMode!.SetProgrammer())
+        if (ViewModel!.SetProgrammer())
         {
-            var obBytes = new byte[ViewMode.McuInfo.OBSize];
+            var obBytes = new byte[ViewModel.McuInfo.OBSize];
             // A failed read has logged its error; there is nothing to compare.
-            if (!await ViewMode.Programmer!.ReadAsync(ViewMode.McuInfo.OBAddr, obBytes, 0, obBytes.Length))
+            if (!await ViewModel.Programmer!.ReadAsync(ViewModel.McuInfo.OBAddr, obBytes, 0, obBytes.Length))
             {
                 IsEnabled = true;
                 return;
             }
-            ViewMode.AddLog?.Invoke(
+            ViewModel.AddLog?.Invoke(
                 string.Join(" ", obBytes.Select(x => x.ToString("X2"))),
                 LogBox.Level.Information, true);
-            foreach (var comboBox in ComboBoxeList)
+            foreach (var comboBox in ComboBoxList)
             {
                 // A field with no option chosen has nothing to compare.
                 if (comboBox.SelectedValue is null) continue;
@@ -452,15 +452,15 @@ public partial class OptionBytes : UserControl
                 if ((ReadU32(obBytes, offset) & mask) != value)
                 {
                     var tag = (RegisterField)comboBox.Tag;
-                    ViewMode.AddLog?.Invoke("Verify failed at " + tag.Field.Name, LogBox.Level.Error, true);
+                    ViewModel.AddLog?.Invoke("Verify failed at " + tag.Field.Name, LogBox.Level.Error, true);
                     hasError = true;
                 }
             }
 
             if (!hasError)
             {
-                ViewMode.AddLog?.Invoke(
-                    $"Verify Option Bytes Success 0x{obBytes.Length:X} @ 0x{ViewMode.McuInfo.OBAddr:X8}",
+                ViewModel.AddLog?.Invoke(
+                    $"Verify Option Bytes Success 0x{obBytes.Length:X} @ 0x{ViewModel.McuInfo.OBAddr:X8}",
                     LogBox.Level.Information, true);
             }
         }

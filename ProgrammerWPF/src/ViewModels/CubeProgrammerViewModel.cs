@@ -29,9 +29,8 @@ namespace ProgrammerWPF.ViewModels// Function class
         {
             // Enum.GetValues orders by underlying value. The combo index is cast back to
             // ToolChain, so the values must run 0, 1, 2 without gaps.
-            foreach (var TCItem in System.Enum.GetValues(typeof(ToolChain)))
+            foreach (var tc in Enum.GetValues<ToolChain>())
             {
-                var tc = (ToolChain)Enum.Parse(typeof(ToolChain), TCItem.ToString());
                 ToolChains.Add(GetEnumDescription(tc));
             }
 
@@ -184,8 +183,8 @@ namespace ProgrammerWPF.ViewModels// Function class
         {
             string str = enumValue.ToString();
 
-            var field1 = enumValue.GetType().GetField(str);
-            object[] objs = field1.GetCustomAttributes(typeof(DescriptionAttribute), false);    //获取描述属性
+            var field = enumValue.GetType().GetField(str);
+            object[] objs = field.GetCustomAttributes(typeof(DescriptionAttribute), false);    //获取描述属性
             // Members without a Description attribute show their plain name.
             if (objs == null || objs.Length == 0)
                 return str;

@@ -5,6 +5,7 @@ using System.Linq;
 
 using LibUsbDotNet;
 using LibUsbDotNet.LibUsb;
+using ProgrammerWPF.Ports;
 
 namespace ProgrammerWPF.ViewModels
 {
@@ -23,8 +24,8 @@ namespace ProgrammerWPF.ViewModels
         /// A device is listed when its vendor id is in one list and its product id in the other.
         /// Any pairing of the two matches.
         /// </summary>
-        private static readonly ushort[] VendorIds = { 0xFFFF, 0x36B7 };
-        private static readonly ushort[] ProductIds = {0x413, 0x448, 0x469, 0x105};
+        private static readonly ushort[] VendorIds = { DFUPort.DFU_VID, 0x36B7 };
+        private static readonly ushort[] ProductIds = {DFUPort.DFU_PID_PT100, DFUPort.DFU_PID_PT063, 0x469, 0x105};
 
         public DFUPortViewModel()
         {
