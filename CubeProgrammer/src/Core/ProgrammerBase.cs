@@ -105,8 +105,8 @@ namespace CubeProgrammer.Core
         {
             // Frame 1 is the method that called AssertMethod. The trace line therefore names the
             // caller, e.g. "Success : " followed by Type.Method.
-            var sf = new StackTrace(true).GetFrame(1).GetMethod();
-            var methodDetail = sf.DeclaringType.Name + '.' + sf.Name;
+            var method = new StackTrace(true).GetFrame(1).GetMethod();
+            var methodDetail = method.DeclaringType.Name + '.' + method.Name;
             if (success)
             {
                 LogTrace(ProgrammerBase.MethodSuccessString + methodDetail);

@@ -308,10 +308,10 @@ namespace CubeProgrammer.Uart
         public bool MinErase(uint startaddr, uint size)
         {
             // Page-aligns the range first, so every later step works on whole pages.
-            uint s = startaddr + size;
+            uint end = startaddr + size;
             startaddr -= (startaddr % MCUInfo.PageSize);
-            s = (s % MCUInfo.PageSize == 0) ? s : (s - (s % MCUInfo.PageSize) + MCUInfo.PageSize);
-            size = s - startaddr;
+            end = (end % MCUInfo.PageSize == 0) ? end : (end - (end % MCUInfo.PageSize) + MCUInfo.PageSize);
+            size = end - startaddr;
 
             // A range that covers all of flash takes the single whole-chip erase instead of many
             // page and sector commands.

@@ -37,10 +37,10 @@ namespace ProgrammerWPF.SubControls
         {
             // Returns null when no port name is selected. The casts below throw if no baud rate or
             // parity is selected.
-            var Name = PortSelect.SelectedItem as string;
-            if (Name != null)
+            var portName = PortSelect.SelectedItem as string;
+            if (portName != null)
             {
-                SerialPort.PortName = Name;
+                SerialPort.PortName = portName;
                 SerialPort.BaudRate = (int)BaudrateSelect.SelectedItem;
                 SerialPort.Parity = (Parity)ParitySelect.SelectedItem;
                 // Data bits and stop bits are fixed at 8 and one. Only parity comes from the UI.
