@@ -595,7 +595,7 @@ namespace CubeProgrammer.Core
                 bool ret = true;
                 // Records whether the caller was already connected. A connection opened here is
                 // closed afterwards; one opened by the caller is left open.
-                bool isc = IsConnected;
+                bool wasConnected = IsConnected;
                 // Example: 1536 gives "1.50KB"; 1000 gives "1000B".
                 var sizestr = count >= 1024 ? $"{(count / 1024.0):f2}KB" : $"{count}B";
                 // Short-circuit: Connect runs only when not already connected.
@@ -619,7 +619,7 @@ namespace CubeProgrammer.Core
                     }
                     ProgressStatus = "";
                 }
-                if (!isc && IsConnected)
+                if (!wasConnected && IsConnected)
                     Disconnect();
                 return ret;
             });
@@ -643,7 +643,7 @@ namespace CubeProgrammer.Core
             return Task.Run(() =>
             {
                 bool ret = true;
-                bool isc = IsConnected;
+                bool wasConnected = IsConnected;
 
                 // Operation notification for PYProgrammer
                 IOperationNotification notification = this.InternalProgrammer as IOperationNotification;
@@ -682,7 +682,7 @@ namespace CubeProgrammer.Core
                         ProgressStatus = "";
                     }
                 }
-                if (!isc && IsConnected)
+                if (!wasConnected && IsConnected)
                     Disconnect();
                 return ret;
             });
@@ -702,7 +702,7 @@ namespace CubeProgrammer.Core
             return Task.Run(() =>
             {
                 bool ret = true;
-                bool isc = IsConnected;
+                bool wasConnected = IsConnected;
 
                 // Operation notification for PYProgrammer
                 IOperationNotification notification = this.InternalProgrammer as IOperationNotification;
@@ -755,7 +755,7 @@ namespace CubeProgrammer.Core
                     if (ret)
                         ProgressStatus = "";
                 }
-                if (!isc && IsConnected)
+                if (!wasConnected && IsConnected)
                     Disconnect();
                 return ret;
             });

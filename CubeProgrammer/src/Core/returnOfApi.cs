@@ -42,29 +42,29 @@ namespace CubeProgrammer.Core
         /// </summary>
         public override string ToString()
         {
-            var tmpusize = (double)Size;
-            if (tmpusize < 1024)
+            var scaledSize = (double)Size;
+            if (scaledSize < 1024)
             {
                 return string.Format("0x{0:X} ({1:f2}B) @ 0x{2:X8}",
-                    Size, tmpusize, Address);
+                    Size, scaledSize, Address);
             }
-            tmpusize = tmpusize / 1024;
-            if (tmpusize < 1024)
+            scaledSize = scaledSize / 1024;
+            if (scaledSize < 1024)
             {
                 return string.Format("0x{0:X} ({1:f2}KB) @ 0x{2:X8}",
-                    Size, tmpusize, Address);
+                    Size, scaledSize, Address);
             }
-            tmpusize = tmpusize / 1024;
-            if (tmpusize < 1024)
+            scaledSize = scaledSize / 1024;
+            if (scaledSize < 1024)
             {
                 return string.Format("0x{0:X} ({1:f2}MB) @ 0x{2:X8}",
-                    Size, tmpusize, Address);
+                    Size, scaledSize, Address);
             }
-            tmpusize = tmpusize / 1024;
-            if (tmpusize < 1024)
+            scaledSize = scaledSize / 1024;
+            if (scaledSize < 1024)
             {
                 return string.Format("0x{0:X} ({1:f2}GB) @ 0x{2:X8}",
-                    Size, tmpusize, Address);
+                    Size, scaledSize, Address);
             }
             return string.Format("0x{0:X} @ 0x{1:X8}",
                     Size, Address);

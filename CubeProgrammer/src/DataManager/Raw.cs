@@ -36,7 +36,7 @@ namespace DataManager
             {
                 if (fill && i > 0)
                 {
-                    long gap = segments[i].StartAddress - (segments[i - 1].StartAddress + (long)segments[i - 1].DataList.Count);
+                    long gap = segments[i].StartAddress - (segments[i - 1].StartAddress + segments[i - 1].DataList.Count);
                     for (long g = 0; g < gap; g++)
                     {
                         stream.WriteByte(pattern);

@@ -18,7 +18,7 @@ namespace ProgrammerWPF.SubControls
     /// </summary>
     public partial class SearchBox : UserControl
     {
-        private ViewModels.CubeProgrammerViewModel? CubeProgrammer => DataContext as ViewModels.CubeProgrammerViewModel;
+        private ViewModels.CubeProgrammerViewModel? ViewModel => DataContext as ViewModels.CubeProgrammerViewModel;
         public event EventHandler<McuInfo>? MCUChanged;
 
         public SearchBox()
@@ -51,7 +51,7 @@ namespace ProgrammerWPF.SubControls
         }
         private void SearchComboBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (CubeProgrammer == null) return;
+            if (ViewModel == null) return;
             // ItemsSource stays null until the database load finishes, so text typed before then
             // is ignored.
             if (ItemsSource == null) return;
@@ -64,7 +64,7 @@ namespace ProgrammerWPF.SubControls
                 Settings.Default.Save();
                 if (MCU.TryGetMcuInfo(SearchComboBox.Text, out McuInfo Selected))
                 {
-                    CubeProgrammer.McuInfo = Selected;
+                    ViewModel.McuInfo = Selected;
                     MCUChanged?.Invoke(this, Selected);
                 }
             }
@@ -79,7 +79,7 @@ namespace ProgrammerWPF.SubControls
                 ItemsSource = MCU.MCUList;
             });
 
-            CubeProgrammer.AddLog?.Invoke($"Database Version: {MCU.Version} Last Update: {MCU.Update}",
+            ViewModel.AddLog?.Invoke($"Database Version: {MCU.Version} Last Update: {MCU.Update}",
                 UserControls.LogBox.Level.Information, true);
 
             SearchComboBox.ItemsSource = ItemsSource;
@@ -108,7 +108,7 @@ namespace ProgrammerWPF.SubControls
             {
                 if(MCU.TryGetMcuInfo(SearchComboBox.Text, out McuInfo Selected))
                 {
-                    CubeProgrammer.McuInfo = Selected;
+                    ViewModel.McuInfo = Selected;
                 }
             }
         }
